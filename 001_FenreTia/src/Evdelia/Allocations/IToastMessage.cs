@@ -1,0 +1,7 @@
+namespace Evdelia
+{
+	public interface IToastMessage
+	{
+		void ShowToast(string message);
+	}
+}

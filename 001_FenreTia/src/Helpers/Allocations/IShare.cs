@@ -1,0 +1,9 @@
+using Xamarin.Forms;
+
+namespace FenreTia.Helpers
+{
+	public interface IShare
+	{
+		void ShareProduct(string productUrl, Rectangle? bounds);
+	}
+}

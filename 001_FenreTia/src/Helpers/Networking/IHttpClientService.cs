@@ -1,0 +1,9 @@
+using System.Net.Http;
+
+namespace FenreTia.Helpers
+{
+	public interface IHttpClientService
+	{
+		HttpClientHandler GetInsecureHandler();
+	}
+}

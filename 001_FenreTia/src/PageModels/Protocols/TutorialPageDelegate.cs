@@ -1,0 +1,7 @@
+namespace FenreTia.PageModels
+{
+	public interface TutorialPageDelegate
+	{
+		void tutorialClosed();
+	}
+}

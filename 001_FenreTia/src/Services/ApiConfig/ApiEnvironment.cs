@@ -1,0 +1,9 @@
+namespace FenreTia.Services
+{
+	public enum ApiEnvironment
+	{ 
+		Production,
+		Staging,
+		Development
+	}
+}
