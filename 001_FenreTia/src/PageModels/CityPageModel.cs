@@ -67,7 +67,7 @@ namespace FenreTia.PageModels
 		#region Constructor
 		public CityPageModel(IRestServices restServices, IDataServices dataServices, ICacheServices cacheServices) : base(restServices, dataServices, cacheServices)
 		{
-            this.BackCommand = new Command(async () => await this.CoreMethods.PopPageModel());
+            this.BackCommand = new Command(async () => await this.CoreMethods.PopPageModel(true));
 
         }
 		#endregion

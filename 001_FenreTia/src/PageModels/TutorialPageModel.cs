@@ -118,7 +118,7 @@ namespace FenreTia.PageModels
                 {
                     _delegate.tutorialClosed();
                 }
-                await CoreMethods.PopPageModel(false, true);
+                await CoreMethods.PopPageModel(true, true);
             });
 
             PropertyChanged += (sender, e) =>

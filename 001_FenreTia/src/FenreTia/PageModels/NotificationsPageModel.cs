@@ -107,7 +107,7 @@ namespace FenreTia.PageModels
                 var tip = (CurrentPage as Pages.NotificationsPage).NotificationSwitchLayout;
                 (CurrentPage as Pages.NotificationsPage).updateTutorialOverlayPosition(tip.Y + tip.Height);
 
-                ShowOverlayTutorial(true);
+                ShowOverlayTutorial(true, true);
             });
         }
 

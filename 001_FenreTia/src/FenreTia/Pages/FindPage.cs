@@ -6,6 +6,7 @@ using FenreTia.Helpers;
 using FenreTia.Pages.Cells;
 using FenreTia.Views;
 using Evdelia.Views;
+using Evdelia.Views.TKPicker;
 namespace FenreTia.Pages
 {
 public class FindPage : MainTabbedPage

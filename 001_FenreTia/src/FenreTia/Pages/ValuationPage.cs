@@ -2,7 +2,6 @@ using System.Windows.Input;
 
 using Xamarin.Forms;
 
-using Evdelia.Pages;
 using Evdelia.Renderers;
 
 using CrossPlatformTintedImage;

@@ -2,14 +2,13 @@ using System.Collections.Generic;
 
 using Xamarin.Forms;
 
-using Evdelia.XFPages;
 
 using FenreTia.Helpers;
 using CrossPlatformTintedImage;
 using Evdelia.Views;
+using Evdelia.Views.TKPicker;
 using FenreTia.Views.Items;
 using FenreTia.Models;
-using FenreTia.DataModels;
 using ImageButton = FenreTia.Views.Items.ImageButton;
 
 namespace FenreTia.Pages

@@ -1,11 +1,9 @@
 using Xamarin.Forms;
-using Evdelia.XFPages;
 using Evdelia.Renderers;
 using FenreTia.Helpers;
 using CrossPlatformTintedImage;
 
 using Xamarin.Forms.Maps;
-using FenreTia.DataModels;
 using FenreTia.Views.Items;
 using ImageButton = FenreTia.Views.Items.ImageButton;
 

@@ -1,12 +1,9 @@
 using Xamarin.Forms;
-using Evdelia.XFPages;
 using Evdelia.Renderers;
 using FenreTia.Helpers;
 using CrossPlatformTintedImage;
 using Plugin.Connectivity;
 using FenreTia.Views.Items;
-using FenreTia.DataModels;
-using Evdelia.XFTutorial;
 using ImageButton = FenreTia.Views.Items.ImageButton;
 
 namespace FenreTia.Pages

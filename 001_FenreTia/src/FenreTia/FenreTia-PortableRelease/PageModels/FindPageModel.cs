@@ -10,7 +10,6 @@ using Newtonsoft.Json;
 using Plugin.Geolocator;
 using Plugin.Settings;
 using Evdelia;
-using Evdelia.Functions;
 using Evdelia.Views.TKPicker;
 using FenreTia.Helpers;
 using FenreTia.Models;
@@ -67,7 +66,7 @@ namespace FenreTia.PageModels
                 {
                     if (!string.IsNullOrEmpty(productToShare.PrettyUrl) && TUUtils.IsValidUri(productToShare.PrettyUrl))
                     {
-                        DependencyService.Get<IShare>().ShareProduct(productToShare.PrettyUrl);
+                        DependencyService.Get<IShare>().ShareProduct(productToShare.PrettyUrl, null);
                     }
                     PostAnalyticsEventAsync(new AnalyticsEvent
                     {
@@ -345,7 +344,7 @@ namespace FenreTia.PageModels
                 {
                     _lastSearchFilter = searchFilter;
 
-                    var productsFJson = await _restServices.GetProducts(productName: string.IsNullOrEmpty(searchFilter) ? null : searchFilter.ToUpper(), sortingMode: SelectedSort?.Value, pageNumber: _currentPage);
+                    var productsFJson = await _restServices.GetProductsPaginated(string.IsNullOrEmpty(searchFilter) ? null : searchFilter.ToUpper(), _currentPage, sorting: SelectedSort?.Sorting.Value, direction: SelectedSort?.Direction.Value);
                     if (productsFJson == null)
                     {
                         if (clearAll && (_dataServices.FindPageProducts.Count == 0 || !string.IsNullOrEmpty(SearchFilter)))
@@ -359,12 +358,12 @@ namespace FenreTia.PageModels
                         if (clearAll)
                         {
                             _dataServices.FindPageProducts =
-                                JsonApiTransformer.jsonApiToModel<Product>(productsFJson);
+                                new ObservableCollection<Product>(JsonApiTransformer.jsonApiToModels<Product>(productsFJson));
                             Products = new ObservableCollection<Product>(_dataServices.FindPageProducts);
                         }
                         else
                         {
-                            var productList = JsonApiTransformer.jsonApiToModel<Product>(productsFJson);
+                            var productList = JsonApiTransformer.jsonApiToModels<Product>(productsFJson);
                             foreach (var p in productList)
                             {
                                 Products.Add(p);
@@ -554,7 +553,7 @@ namespace FenreTia.PageModels
            
             await Task.Run(async () =>
             {
-                var myPosition = await RequestUserPosition();
+                var myPosition = await RequestUserPosition(false);
                 City city = null;
                 JsonApiObject<City, Meta, Relationships> responseCities = await _restServices.NearestCity(myPosition.Latitude, myPosition.Longitude);
                 if (responseCities.Errors == null)

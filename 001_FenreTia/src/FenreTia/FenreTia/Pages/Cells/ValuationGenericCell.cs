@@ -2,10 +2,8 @@ using System;
 using CrossPlatformTintedImage;
 using FFImageLoading.Forms;
 using Evdelia.Renderers;
-using FenreTia.Commands;
 using FenreTia.Helpers;
 using FenreTia.Models;
-using FenreTia.Pages.Partials;
 using FenreTia.Renderers;
 using Xamarin.Forms;
 namespace FenreTia.Pages.Cells

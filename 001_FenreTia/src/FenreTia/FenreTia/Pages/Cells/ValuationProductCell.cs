@@ -1,5 +1,4 @@
 using System;
-using FenreTia.Commands;
 using FenreTia.Models;
 using FenreTia.Helpers;
 using Xamarin.Forms;

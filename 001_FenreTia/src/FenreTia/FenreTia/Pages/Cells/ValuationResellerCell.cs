@@ -1,4 +1,3 @@
-using FenreTia.Commands;
 using FenreTia.Models;
 using FenreTia.Helpers;
 using Xamarin.Forms;

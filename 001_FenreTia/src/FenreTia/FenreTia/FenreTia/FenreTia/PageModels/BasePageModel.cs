@@ -9,7 +9,6 @@ using Plugin.Settings.Abstractions;
 using Plugin.FirebasePushNotification;
 using Evdelia;
 using Evdelia.Libraries;
-using FenreTia.Communications;
 using FenreTia.Helpers;
 using FenreTia.Models;
 using FenreTia.Services;
