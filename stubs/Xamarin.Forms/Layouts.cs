@@ -123,7 +123,7 @@ namespace Xamarin.Forms
 			{
 				SetColumn(view, left);
 				SetRow(view, top);
-				Add(view);
+				base.Add(view);
 			}
 		}
 	}
@@ -154,7 +154,7 @@ namespace Xamarin.Forms
 			{
 				SetLayoutBounds(view, bounds);
 				SetLayoutFlags(view, flags);
-				Add(view);
+				base.Add(view);
 			}
 		}
 	}
@@ -182,7 +182,7 @@ namespace Xamarin.Forms
 
 			public void Add(View view, Constraint xConstraint = null, Constraint yConstraint = null, Constraint widthConstraint = null, Constraint heightConstraint = null)
 			{
-				Add(view);
+				base.Add(view);
 			}
 		}
 	}
