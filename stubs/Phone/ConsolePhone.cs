@@ -37,7 +37,7 @@ namespace Phone
 		public PermissionStatus LocationPermission { get; set; } = PermissionStatus.Granted;
 		public bool WhatsAppInstalled { get; set; } = true;
 		public string StoredPush { get; set; }
-		public int QuietMilliseconds { get; set; } = 400;
+		public int QuietMilliseconds { get; set; } = 700;
 
 		public static PhoneOptions Parse(string[] args)
 		{
@@ -91,6 +91,7 @@ namespace Phone
 				Alerts.Pending.Clear();
 			}
 			Device.RuntimePlatform = Device.Android;
+			Directory.CreateDirectory(options.DataFolder);
 			CrossSettings.Folder = options.DataFolder;
 			if (options.ApiUrl != null)
 			{
@@ -104,7 +105,9 @@ namespace Phone
 			CrossGeolocator.Current.Fix = options.Gps;
 			CrossPermissions.Current.Location = options.LocationPermission;
 			Plugin.Connectivity.CrossConnectivity.Current.IsConnected = true;
-			CrossFirebasePushNotification.Current = new FirebasePushNotification();
+			var tokenFile = Path.Combine(options.DataFolder, "firebase-token");
+			CrossFirebasePushNotification.Current = new FirebasePushNotification(File.Exists(tokenFile) ? File.ReadAllText(tokenFile) : null);
+			CrossFirebasePushNotification.Current.OnTokenRefresh += (s, e) => File.WriteAllText(tokenFile, e.Token);
 			_clipboard = CrossClipboard.Current.Text;
 			if (!_listening)
 			{
@@ -124,9 +127,14 @@ namespace Phone
 			DependencyService.RegisterSingleton<IShare>(new Share());
 		}
 
+		/// <summary>As the head does: the app starts, and Firebase, initialised, gives a token on the first start.</summary>
 		public void LoadApplication(Application application)
 		{
 			application.SendStart();
+			if (CrossFirebasePushNotification.Current.Token == null)
+			{
+				CrossFirebasePushNotification.Current.RefreshToken();
+			}
 		}
 
 		public void Notice(string text)

@@ -52,6 +52,12 @@ namespace Plugin.FirebasePushNotification
 		public event FirebasePushNotificationDataEventHandler OnNotificationReceived;
 		public event FirebasePushNotificationResponseEventHandler OnNotificationOpened;
 
+		/// <summary>The token the device already has, if any.</summary>
+		public FirebasePushNotification(string token = null)
+		{
+			Token = token;
+		}
+
 		public string Token { get; private set; }
 
 		public void RegisterForPushNotifications()

@@ -96,7 +96,7 @@ namespace FenreTia.PageModels
             });
             RefreshCommand = new Command(async () =>
             {
-                await UpdateProducts(clearAll: false);
+                await UpdateProducts(clearAll: true);
             });
             LoadProductCommand = new Command(async () =>
             {
