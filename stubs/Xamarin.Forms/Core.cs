@@ -459,11 +459,26 @@ namespace Xamarin.Forms
 		public double TranslationY { get { return (double)GetValue(TranslationYProperty); } set { SetValue(TranslationYProperty, value); } }
 		public double Rotation { get { return (double)GetValue(RotationProperty); } set { SetValue(RotationProperty, value); } }
 
-		// No layout pass runs on the phone: positions stay at the origin, sizes unknown.
+		// No layout pass measures anything on the phone: an element is as high as it asks (else a nominal line),
+		// and a vertical stack places its children one under the other.
+		const double NominalHeight = 40;
+
 		public double X => 0;
-		public double Y => 0;
 		public double Width => -1;
-		public double Height => -1;
+		public double Height => HeightRequest >= 0 ? HeightRequest : NominalHeight;
+
+		public double Y
+		{
+			get
+			{
+				var stack = Parent as StackLayout;
+				if (stack == null || stack.Orientation != StackOrientation.Vertical)
+				{
+					return 0;
+				}
+				return stack.Padding.Top + stack.Children.TakeWhile(c => c != this).Where(c => c.IsVisible).Sum(c => c.Height + stack.Spacing);
+			}
+		}
 
 		public Style Style
 		{

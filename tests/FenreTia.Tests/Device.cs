@@ -61,7 +61,8 @@ namespace FenreTia.Tests
 		public ConsolePhone StartOnFind(Action<PhoneOptions> setup = null)
 		{
 			Start(setup);
-			WaitFor(() => Model<PageModels.FindPageModel>()?.Products.Count > 0);
+			WaitFor(() => Model<PageModels.FindPageModel>()?.Products.Count > 0 && !Model<PageModels.FindPageModel>().IsRefreshing);
+			Phone.Settle();
 			return Phone;
 		}
 

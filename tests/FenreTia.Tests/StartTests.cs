@@ -45,7 +45,7 @@ namespace FenreTia.Tests
 				phone = device.Start(o => o.AppVersion = "1.2.0");
 				device.Do("answer Ignora");
 				device.WaitFor(() => phone.TopPage is FindPage);
-				Assert.Single(phone.Log, l => l.StartsWith("Aperto: https://play.google.com"));
+				Assert.DoesNotContain(phone.Log, l => l.StartsWith("Aperto: https://play.google.com"));
 			}
 		}
 
