@@ -148,14 +148,14 @@ namespace Phone
 
 		#region Main thread
 
-		/// <summary>Runs the main thread until the app is idle: nothing queued, no request in flight, for a quiet while.</summary>
+		/// <summary>Runs the main thread until the app is idle: nothing queued, no request in flight or work waiting for a thread, for a quiet while.</summary>
 		public void Settle()
 		{
 			var clock = Stopwatch.StartNew();
 			var lastActivity = TimeSpan.Zero;
 			while (clock.Elapsed < TimeSpan.FromSeconds(20))
 			{
-				if (UiLoop.RunNext(TimeSpan.FromMilliseconds(20)) || HttpActivity.InFlight > 0)
+				if (UiLoop.RunNext(TimeSpan.FromMilliseconds(20)) || HttpActivity.InFlight > 0 || ThreadPool.PendingWorkItemCount > 0)
 				{
 					lastActivity = clock.Elapsed;
 				}
