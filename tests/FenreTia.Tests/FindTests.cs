@@ -24,15 +24,13 @@ namespace FenreTia.Tests
 		static void StartInMilano(Device device)
 		{
 			device.StartOnFind(o => o.Gps = new Position(45.4668, 9.1843));
-			Until(device, () => device.Cache.UserCity == "Milano" && device.Screen.Contains("riga 1 di 40"));
+			device.WaitFor(() => device.Cache.UserCity == "Milano" && device.Screen.Contains("riga 1 di 40"));
 		}
-
-		static void Until(Device device, Func<bool> condition) => Assert.True(device.Phone.WaitFor(condition, 5000), "Not reached; screen:\n" + device.Screen);
 
 		static string Shows(Device device, string command, string text)
 		{
 			device.Do(command);
-			Until(device, () => device.Screen.Contains(text));
+			device.WaitFor(() => device.Screen.Contains(text));
 			return device.Screen;
 		}
 
@@ -84,7 +82,7 @@ namespace FenreTia.Tests
 				Assert.Equal("iphone", (string)saved["param_text"]);
 				Assert.Equal(17, (int)saved["products_counter"]);
 				device.Do("search");
-				Until(device, () => (int)device.Get("notifications?user_app_id=" + device.Cache.UserAppId).Single()["attributes"]["products_counter"] == 0);
+				device.WaitFor(() => (int)device.Get("notifications?user_app_id=" + device.Cache.UserAppId).Single()["attributes"]["products_counter"] == 0);
 
 				Shows(device, "clear", "riga 1 di 40 ---");
 				device.Do("type galaxy s9");
@@ -94,7 +92,7 @@ namespace FenreTia.Tests
 				Assert.Contains("416 €", Row(screen, 2));
 				device.Do("type nokia");
 				device.Do("search");
-				Until(device, () => model.EmptyListMessageIsVisible);
+				device.WaitFor(() => model.EmptyListMessageIsVisible);
 				Assert.Equal(AppResources.EmptyListMessage + "Milano", model.EmptyListMessage);
 			}
 		}
@@ -108,7 +106,7 @@ namespace FenreTia.Tests
 				var model = device.Model<FindPageModel>();
 				device.Do("type nokia");
 				device.Do("search");
-				Until(device, () => model.EmptyListMessageIsVisible);
+				device.WaitFor(() => model.EmptyListMessageIsVisible);
 				Assert.Equal(AppResources.EmptyListMessage + AppResources.EmptyListMessageIfNoCity, model.EmptyListMessage);
 
 				Shows(device, "clear", "riga 1 di 40 ---");
@@ -129,7 +127,7 @@ namespace FenreTia.Tests
 				device.Do("tap sort");
 				Assert.Equal(UsefulData.SortingList, phone.OpenPicker.ItemsSource.Cast<SortingModel>());
 				device.Do("pick Meno recenti");
-				Until(device, () => Ids(device).FirstOrDefault() == "59");
+				device.WaitFor(() => Ids(device).FirstOrDefault() == "59");
 				var expected = device.Get("products?user_app_id=" + device.Cache.UserAppId + "&sorting=time&direction=asc&limit=40").Select(p => (string)p["id"]);
 				Assert.Equal(expected, Ids(device));
 			}
@@ -201,11 +199,11 @@ namespace FenreTia.Tests
 				var phone = device.StartOnFind();
 				Assert.True((bool)device.User["new_prod_notification"]);
 				Assert.Contains("(interruttore OFF)", device.Do("toggle"));
-				Until(device, () => !(bool)device.User["new_prod_notification"]);
+				device.WaitFor(() => !(bool)device.User["new_prod_notification"]);
 
 				device.StopServer();
 				device.Do("toggle");
-				Until(device, () => phone.Alert?.Title == "Errore");
+				device.WaitFor(() => phone.Alert?.Title == "Errore");
 				Assert.Contains("(interruttore OFF)", device.Do("answer Ok"));
 
 				device.Do("tap APPLE IPHONE 11 PRO");
@@ -259,7 +257,7 @@ namespace FenreTia.Tests
 				Assert.DoesNotContain("Chiama", device.Do("tap back_circle"));
 
 				var events = new[] { "detail_tap", "call_tap", "mail_tap", "messenger_tap", "whatsapp_tap", "share_tap", "map_tap" };
-				Until(device, () => events.All(e => device.Get("analytics_events").Any(a => (string)a["attributes"]["event_type"] == e && (int)a["attributes"]["id_reference"] == 1)));
+				device.WaitFor(() => events.All(e => device.Get("analytics_events").Any(a => (string)a["attributes"]["event_type"] == e && (int)a["attributes"]["id_reference"] == 1)));
 			}
 		}
 

@@ -3,7 +3,7 @@ using Xamarin.Forms;
 namespace Evdelia.Renderers
 {
 	/// <summary>
-	/// Views whose extra properties the platform renderers draw (rounded corners, clipping, outlined text).
+	/// Views whose extra properties the platform renderers draw (rounded corners, clipping, shadows).
 	/// </summary>
 	public class ExtendedContentView : ContentView
 	{
