@@ -79,6 +79,9 @@ namespace FenreTia.Tests
 		/// <summary>Reads the back end's state (JSON:API data) to see what reached it.</summary>
 		public JToken Get(string path) => JToken.Parse(Task.Run(() => Http.GetStringAsync(Url + "api/v1/" + path)).Result)["data"];
 
+		/// <summary>Makes the back end answer 503 to every request.</summary>
+		public void Unavailable() => Task.Run(() => Http.PostAsync(Url + "admin/unavailable?on=true", null)).Result.EnsureSuccessStatusCode();
+
 		public JToken User => Get("user_apps/" + Cache.UserAppId)["attributes"];
 
 		public void Dispose()

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
 using System.Text.RegularExpressions;
-using System.Threading.Tasks;
 using FenreTia.Helpers;
 using FenreTia.Helpers.Extensions;
 using FenreTia.Models;
@@ -18,7 +16,6 @@ namespace FenreTia.Tests
 	/// <summary>Find tab, City page and product actions: list, search, sort, paging, city, advice, push switch, contacts.</summary>
 	public class FindTests
 	{
-		static readonly HttpClient Http = new HttpClient();
 		static bool Working => DateTime.Now.IsInWorkingDateTime();
 
 		static void StartInMilano(Device device)
@@ -40,8 +37,6 @@ namespace FenreTia.Tests
 		static IEnumerable<string> Buttons(List<string> row) => row.Where(l => Regex.IsMatch(l, "^(Chiama|Mappa|Messenger|Mail|Whatsapp|Share)"));
 
 		static List<string> Ids(Device device) => device.Model<FindPageModel>().Products.Select(p => p.Id).ToList();
-
-		static void Unavailable(Device device) => Task.Run(() => Http.PostAsync(device.Url + "admin/unavailable?on=true", null)).Result.EnsureSuccessStatusCode();
 
 		[Fact]
 		public void FindListsTheCityProductsWithResellerAndContacts()
@@ -110,7 +105,7 @@ namespace FenreTia.Tests
 				Assert.Equal(AppResources.EmptyListMessage + AppResources.EmptyListMessageIfNoCity, model.EmptyListMessage);
 
 				Shows(device, "clear", "riga 1 di 40 ---");
-				Unavailable(device);
+				device.Unavailable();
 				Shows(device, "refresh", AppResources.ApiServicesNotAvailableExceptionMessage);
 				device.Do("type iphone");
 				Shows(device, "search", AppResources.ApiServicesNotAvailableExceptionMessage);

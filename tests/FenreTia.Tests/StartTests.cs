@@ -81,17 +81,28 @@ namespace FenreTia.Tests
 		}
 
 		[Fact]
-		public void ServerDownGoesToTheDashboardWithoutResellers()
+		public void ServerDownOrUnavailableGoesToTheDashboardWithoutResellers()
 		{
 			using (var device = new Device())
 			{
 				device.StartOnFind();
+				device.Unavailable();
+				var unavailable = device.Start();
+				device.WaitFor(() => unavailable.TopPage is FindPage && device.Screen.Contains(AppResources.ApiServicesNotAvailableExceptionMessage));
+				Assert.Null(unavailable.Alert);
 				device.StopServer();
 				var phone = device.Start(o => o.Gps = new Position(45.47, 9.18));
 				device.WaitFor(() => phone.TopPage is FindPage && device.Model<FindPageModel>().EmptyListMessageIsVisible);
 				Assert.Equal(AppResources.GenericExceptionMessage, device.Model<FindPageModel>().EmptyListMessage);
 				Assert.Empty(FreshIOC.Container.Resolve<IDataServices>().NearbyResellers);
 				Assert.Null(phone.Alert);
+			}
+			using (var device = new Device())
+			{
+				device.Unavailable();
+				var phone = device.Start();
+				device.WaitFor(() => phone.Alert?.Title == "Errore");
+				Assert.Contains("codice 100", phone.Alert.Message);
 			}
 		}
 

@@ -76,8 +76,8 @@ namespace FenreTia.Services
 
 		public Task<JsonApiObjects<Product, Meta, Relationships>> GetProductsPaginated(string searchFilter, int page = 0, int limit = 40, string sorting = "time", string direction = "desc")
 		{
-			return Many<Product>(RestMethod.GET, string.Format(CultureInfo.InvariantCulture, "products?{0}&filter={1}&page={2}&limit={3}&sorting={4}&direction={5}",
-				UserQuery(), Escape(searchFilter), page, limit, Escape(sorting), Escape(direction)));
+			return Send<JsonApiObjects<Product, Meta, Relationships>>(RestMethod.GET, string.Format(CultureInfo.InvariantCulture, "products?{0}&filter={1}&page={2}&limit={3}&sorting={4}&direction={5}",
+				UserQuery(), Escape(searchFilter), page, limit, Escape(sorting), Escape(direction)), null, true);
 		}
 
 		#endregion
@@ -164,9 +164,10 @@ namespace FenreTia.Services
 
 		/// <summary>
 		/// Sends the request and reads the JSON:API answer. Included resellers become <see cref="Reseller"/>s.
-		/// No connection gives error 101, anything unexpected 100; a 503 throws <see cref="ApiServicesNotAvailableException"/>.
+		/// No connection gives error 101, anything unexpected (a 503 too) 100; with <paramref name="unavailableThrows"/>
+		/// (the products list) a 503 throws <see cref="ApiServicesNotAvailableException"/>.
 		/// </summary>
-		async Task<D> Send<D>(RestMethod method, string path, object body) where D : JsonApiDocument<Meta>, new()
+		async Task<D> Send<D>(RestMethod method, string path, object body, bool unavailableThrows = false) where D : JsonApiDocument<Meta>, new()
 		{
 			try
 			{
@@ -178,7 +179,7 @@ namespace FenreTia.Services
 					}
 					using (var response = await Client.SendAsync(request))
 					{
-						if (response.StatusCode == HttpStatusCode.ServiceUnavailable)
+						if (unavailableThrows && response.StatusCode == HttpStatusCode.ServiceUnavailable)
 						{
 							throw new ApiServicesNotAvailableException();
 						}

@@ -339,9 +339,9 @@ namespace FenreTia.PageModels
             await Task.Run(async () => {
                 // if we have notification on db we retrieve it, if not we create it
                 string searchFilter = SearchFilter ?? "";
+                await CreateNotification(searchFilter);
                 try
                 {
-                await CreateNotification(searchFilter);
                     _lastSearchFilter = searchFilter;
 
                     var productsFJson = await _restServices.GetProductsPaginated(string.IsNullOrEmpty(searchFilter) ? null : searchFilter.ToUpper(), _currentPage, sorting: SelectedSort?.Sorting.Value, direction: SelectedSort?.Direction.Value);
