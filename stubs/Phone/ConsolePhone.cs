@@ -257,6 +257,7 @@ namespace Phone
 			lock (UiLoop.Errors)
 			{
 				UiLoop.Errors.ForEach(e => text.AppendLine("ERRORE DELL'APP: " + e));
+				Log.AddRange(UiLoop.Errors.Select(e => "ERRORE DELL'APP: " + e.Message));
 				UiLoop.Errors.Clear();
 			}
 			if (AppClosed)
@@ -538,16 +539,16 @@ namespace Phone
 			string Value(string key) => values.TryGetValue(key, out var value) ? value : null;
 			var data = new Dictionary<string, object>
 			{
-				["notification"] = new JObject
-				{
-					["title"] = Value("title") ?? "FenreTia",
-					["title_loc_key"] = Value("titlekey"),
-					["title_loc_args"] = new JArray(),
-					["body_loc_key"] = Value("key"),
-					["body_loc_args"] = List(Value("args"))
-				}.ToString(Formatting.None),
 				["message"] = Value("message") ?? ""
 			};
+			// a plain push (no localisation key) carries no localisation arguments
+			var notification = new JObject { ["title"] = Value("title") ?? "FenreTia", ["title_loc_key"] = Value("titlekey"), ["body_loc_key"] = Value("key") };
+			if (Value("key") != null)
+			{
+				notification["title_loc_args"] = new JArray();
+				notification["body_loc_args"] = List(Value("args"));
+			}
+			data["notification"] = notification.ToString(Formatting.None);
 			if (Value("products") != null)
 			{
 				data["custom"] = new JObject { ["products_ids"] = List(Value("products")) }.ToString(Formatting.None);

@@ -97,7 +97,8 @@ namespace Xamarin.Forms
 		}
 	}
 
-	/// <summary>Keeps one realised element per item of an items source, following its changes on the main thread.</summary>
+	/// <summary>Keeps one realised element per item of an items source, following its changes on the main thread
+	/// (a change made on another thread is an app error: Android's list adapter crashes).</summary>
 	public sealed class RealizedItems<T> where T : Element
 	{
 		readonly Element _owner;
@@ -132,6 +133,14 @@ namespace Xamarin.Forms
 
 		void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
 		{
+			if (!UiLoop.IsMainThread)
+			{
+				// Android's list adapter: its items changed from another thread, the app crashes
+				lock (UiLoop.Errors)
+				{
+					UiLoop.Errors.Add(new InvalidOperationException("The content of the adapter has changed from a background thread (" + e.Action + ")"));
+				}
+			}
 			if (Interlocked.Exchange(ref _pending, 1) == 0)
 			{
 				UiLoop.Run(() => Rebuild(false));

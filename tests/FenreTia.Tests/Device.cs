@@ -79,8 +79,15 @@ namespace FenreTia.Tests
 		/// <summary>Reads the back end's state (JSON:API data) to see what reached it.</summary>
 		public JToken Get(string path) => JToken.Parse(Task.Run(() => Http.GetStringAsync(Url + "api/v1/" + path)).Result)["data"];
 
-		/// <summary>Makes the back end answer 503 to every request.</summary>
-		public void Unavailable() => Task.Run(() => Http.PostAsync(Url + "admin/unavailable?on=true", null)).Result.EnsureSuccessStatusCode();
+		/// <summary>Makes the back end answer 503 to every request (or answer again).</summary>
+		public void Unavailable(bool on = true) => Task.Run(() => Http.PostAsync(Url + "admin/unavailable?on=" + on.ToString().ToLower(), null)).Result.EnsureSuccessStatusCode();
+
+		/// <summary>Nothing the app did so far would have crashed it on the device (errors of the main thread, lists changed off it).</summary>
+		public void NoAppErrors()
+		{
+			_ = Screen;
+			Assert.DoesNotContain(Phone.Log, l => l.StartsWith("ERRORE DELL'APP"));
+		}
 
 		public JToken User => Get("user_apps/" + Cache.UserAppId)["attributes"];
 

@@ -138,6 +138,7 @@ namespace FenreTia.Tests
 				device.Do("scroll");
 				Assert.Equal(Enumerable.Range(1, 45).Select(i => i.ToString()), Ids(device));
 				Shows(device, "refresh", "riga 1 di 40 ---");
+				device.NoAppErrors();
 			}
 		}
 

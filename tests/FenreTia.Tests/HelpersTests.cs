@@ -20,6 +20,8 @@ namespace FenreTia.Tests
 			Assert.Equal("{\"name\":\"Mario\",\"city\":\"Milano\"}", ToStringParser.ParseFromToString("{\n\tname = \"Mario\";\n\tcity = Milano;\n}").ToString(Formatting.None));
 			Assert.Equal("[\"1\",\"2\"]", ToStringParser.ParseFromToString("(1, \"2\")").ToString(Formatting.None));
 			Assert.Equal("{\"ids\":[\"3\",\"4\"]}", ToStringParser.ParseFromToString("{ids = (3, 4);}").ToString(Formatting.None));
+			Assert.Equal("{\"a\":\"1\",\"b\":[\"2\",\"3\"],\"c\":{\"d\":\"4\",\"e\":\"5\"}}", ToStringParser.ParseFromToString("{a = 1; b = (2, 3); c = {d = 4; e = 5;};}").ToString(Formatting.None));
+			Assert.Equal("[\"1\",[\"2\",\"3\"],\"x, y\"]", ToStringParser.ParseFromToString("(1, (2, 3), \"x, y\")").ToString(Formatting.None));
 			Assert.Equal("plain", (string)ToStringParser.ParseFromToString("plain"));
 			Assert.Null(ToStringParser.ParseFromToString(null));
 		}

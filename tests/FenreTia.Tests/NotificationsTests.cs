@@ -54,6 +54,7 @@ namespace FenreTia.Tests
 				}
 				device.Do("tap Notifiche");
 				device.WaitFor(() => TabBadge(device) == "29");
+				device.NoAppErrors();
 
 				device.Do("tap Vendi");
 				Assert.IsType<ValuationPage>(device.Phone.TopPage);
@@ -96,6 +97,13 @@ namespace FenreTia.Tests
 
 				device.Do("toggle");
 				device.WaitFor(() => (bool)device.User["new_prod_notification"] == false);
+				device.Unavailable();
+				device.Do("toggle");
+				device.WaitFor(() => device.Phone.Alert?.Title == "Errore");
+				Assert.Contains("(interruttore OFF)", device.Do("answer Ok"));
+				device.Unavailable(false);
+				device.Do("toggle");
+				device.WaitFor(() => (bool)device.User["new_prod_notification"]);
 
 				device.Do("tap delete");
 				Assert.Equal("Eliminazione ricerca attiva", device.Phone.Alert.Title);
@@ -105,6 +113,7 @@ namespace FenreTia.Tests
 				device.Do("answer Elimina");
 				device.WaitFor(() => !device.Screen.Contains("IPHONE"));
 				Assert.Empty(Searches(device));
+				device.NoAppErrors();
 			}
 		}
 
@@ -225,6 +234,9 @@ namespace FenreTia.Tests
 			});
 			Assert.Equal(("T", "M", "k", "a", null), (push.Title, push.Body, push.BodyKey, push.BodyArgs.Single(), push.destinationType));
 			Assert.Equal(new[] { "5" }, FreshIOC.Container.Resolve<IDataServices>().ProductsIds);
+
+			push = new PushNotification(new Dictionary<string, object> { ["notification"] = "{\"title\":\"P\"}", ["message"] = "N", ["custom"] = "{\"destination\":{\"type\":\"none\"}}" });
+			Assert.Equal(("P", "N", null, "none"), (push.Title, push.Body, push.BodyArgs, push.destinationType));
 
 			push = new PushNotification(new Dictionary<string, object> { ["custom"] = "{\"products_ids\":[\"6\"]}" });
 			Assert.Null(push.ProductsIds);

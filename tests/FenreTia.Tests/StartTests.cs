@@ -96,6 +96,8 @@ namespace FenreTia.Tests
 				Assert.Equal(AppResources.GenericExceptionMessage, device.Model<FindPageModel>().EmptyListMessage);
 				Assert.Empty(FreshIOC.Container.Resolve<IDataServices>().NearbyResellers);
 				Assert.Null(phone.Alert);
+				device.Do("toggle");
+				device.WaitFor(() => phone.Hud == null && device.Screen.Contains("(interruttore OFF)"));
 			}
 			using (var device = new Device())
 			{

@@ -55,6 +55,12 @@ namespace FenreTia.Tests
 				screen = device.Do("tap Ho capito, grazie");
 				Assert.IsType<FindPage>(device.Phone.TopPage);
 				Assert.DoesNotContain("Guarda il tutorial", screen);
+
+				device.Do("tap icon_quest");
+				device.Do("tap Guarda il tutorial");
+				device.Do("back");
+				Assert.IsType<FindPage>(device.Phone.TopPage);
+				Assert.DoesNotContain(device.Phone.Log, l => l.StartsWith("Toast: Premi nuovamente"));
 			}
 		}
 

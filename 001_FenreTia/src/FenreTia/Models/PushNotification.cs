@@ -49,11 +49,11 @@ namespace FenreTia.Models
                         {
                             Title = (string)body["title"];
                             TitleKey = (string)body["title_loc_key"];
-                            TitleArgs = body["title_loc_args"].ToObject<List<string>>();
+                            TitleArgs = body["title_loc_args"]?.ToObject<List<string>>();
 
                             Body = (string)payload["message"];
                             BodyKey = (string)body["body_loc_key"];
-                            BodyArgs = body["body_loc_args"].ToObject<List<string>>();
+                            BodyArgs = body["body_loc_args"]?.ToObject<List<string>>();
                         }
 
                         customProperty = JObject.Parse((string)payload["custom"]);

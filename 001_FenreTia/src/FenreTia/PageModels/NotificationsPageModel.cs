@@ -91,7 +91,7 @@ namespace FenreTia.PageModels
 
                             if (restResult.Errors == null)
                             {
-                                Notifications.Remove(notification);
+                                Device.BeginInvokeOnMainThread(() => Notifications.Remove(notification));
                             }
                             else
                             {

@@ -142,7 +142,8 @@ namespace FenreTia.Pages {
 		{
 			if (Device.RuntimePlatform == Device.Android)
 			{
-				if (DoubleBackToExitPressedOnce)
+				// on a pushed or modal page back only goes back; on a tab it leaves when pressed twice
+				if (DoubleBackToExitPressedOnce || App.CurrentApp.Navigation.Navigation.ModalStack.Count > 0 || App.CurrentApp.Navigation.Navigation.NavigationStack.Count > 1)
 				{
 					return false;
 				}

@@ -339,9 +339,9 @@ namespace FenreTia.PageModels
             await Task.Run(async () => {
                 // if we have notification on db we retrieve it, if not we create it
                 string searchFilter = SearchFilter ?? "";
-                await CreateNotification(searchFilter);
                 try
                 {
+                    await CreateNotification(searchFilter);
                     _lastSearchFilter = searchFilter;
 
                     var productsFJson = await _restServices.GetProductsPaginated(string.IsNullOrEmpty(searchFilter) ? null : searchFilter.ToUpper(), _currentPage, sorting: SelectedSort?.Sorting.Value, direction: SelectedSort?.Direction.Value);
@@ -366,7 +366,7 @@ namespace FenreTia.PageModels
                             var productList = JsonApiTransformer.jsonApiToModels<Product>(productsFJson);
                             foreach (var p in productList)
                             {
-                                Products.Add(p);
+                                Device.BeginInvokeOnMainThread(() => Products.Add(p));
                                 _dataServices.FindPageProducts.Add(p);
                             }
                         }
@@ -506,7 +506,7 @@ namespace FenreTia.PageModels
                     if (postNotificationResponse.Errors == null)
                     {
                         var notificationfjson = JsonApiTransformer.jsonApiToModel<Notification>(postNotificationResponse);
-                        _dataServices.Notifications.Insert(0, notificationfjson);
+                        Device.BeginInvokeOnMainThread(() => _dataServices.Notifications.Insert(0, notificationfjson));
                     }
                 }
             }

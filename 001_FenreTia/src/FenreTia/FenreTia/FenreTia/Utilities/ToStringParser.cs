@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -28,7 +30,7 @@ namespace FenreTia.Helpers
                 //===========Case JArray=============
                 if (HasStartAndEnd(trimString, "(", ")"))
                 {
-                    string[] valueStrings = ExtractValueBetweenChar(toString, "(", ")").Split(',');
+                    string[] valueStrings = SplitOutsideBrackets(ExtractValueBetweenChar(toString, "(", ")"), ',');
                     JArray jarray = new JArray();
 
                     foreach (string currValueString in valueStrings)
@@ -49,12 +51,11 @@ namespace FenreTia.Helpers
                     var valueString = ExtractValueBetweenChar(toString, "{", "}");
                     jsonData = new JObject();
 
-                    // Deep case when a {Object} has the first KEY as an ARRAY or an OBJECT
-                    // Other KEYS ARE not consider because are immediatly added
+                    // Deep case when a {Object} has a single KEY whose value is an ARRAY or an OBJECT
                     // The behaviour of the parser shoud be:
-                    // 1) When the first value is an array or another object => recursion
-                    // 2) Otherwise => loop over the single keys and values
-                    if (AreThereAnyArrayOrDictionary(valueString))
+                    // 1) When the only value is an array or another object => recursion
+                    // 2) Otherwise => loop over the single keys and values (each value parsed again)
+                    if (AreThereAnyArrayOrDictionary(valueString) && SplitOutsideBrackets(valueString, ';').Count(s => s.Trim().Length > 0) == 1)
                     {
                         //====== FIND THE KEY =====
                         int positionOfEqual = valueString.IndexOf('=');
@@ -77,16 +78,16 @@ namespace FenreTia.Helpers
                     //Normal cicle for {} objects with strings
                     {
 
-                        foreach (string currValueString in valueString.Split(';'))
+                        foreach (string currValueString in SplitOutsideBrackets(valueString, ';'))
                         {
-                            string[] jobjectChunk = currValueString.Split('=');
+                            string[] jobjectChunk = currValueString.Split(new[] { '=' }, 2);
 
                             if (jobjectChunk.Length == 2)
                             {
                                 string key = jobjectChunk[0].Replace("=", "").Replace("\"", string.Empty).Trim();
-                                string value = jobjectChunk[1].Replace(";", "").Replace("\"", string.Empty).Trim();
+                                string value = jobjectChunk[1].Replace("\"", string.Empty).Trim();
 
-                                ((JObject)jsonData)[key] = value;
+                                ((JObject)jsonData)[key] = ParseFromToString(value);
                             }
                         }
                     }
@@ -177,6 +178,45 @@ namespace FenreTia.Helpers
             int lastIndex = toString.LastIndexOf(end);
 
             return TrimFromNewLineAndTabs(toString.Substring(startIndex, toString.Length - (toString.Length - lastIndex) - startIndex));
+        }
+
+        /// <summary>
+        /// Splits at the separators that are outside brackets and quotes
+        /// </summary>
+        /// <returns>The parts.</returns>
+        /// <param name="toString">To string.</param>
+        /// <param name="separator">Separator.</param>
+        private static string[] SplitOutsideBrackets(string toString, char separator)
+        {
+            var parts = new List<string>();
+            int depth = 0;
+            int start = 0;
+            bool quoted = false;
+
+            for (int i = 0; i < toString.Length; i++)
+            {
+                char c = toString[i];
+                if (c == '"')
+                {
+                    quoted = !quoted;
+                }
+                else if (!quoted && (c == '(' || c == '{'))
+                {
+                    depth++;
+                }
+                else if (!quoted && (c == ')' || c == '}'))
+                {
+                    depth--;
+                }
+                else if (!quoted && depth == 0 && c == separator)
+                {
+                    parts.Add(toString.Substring(start, i - start));
+                    start = i + 1;
+                }
+            }
+            parts.Add(toString.Substring(start));
+
+            return parts.ToArray();
         }
     }
 }

@@ -1088,15 +1088,20 @@ namespace FenreTia.PageModels
                         {
                             // Si è verificato un errore durante la richiesta al server, riporta in DataService il valore a quello antecedente la modifica di stato dello switch
                             _dataServices.User.NewProdNotification = !_dataServices.User.NewProdNotification;
-                            _pushNotificationSwitchIsActive = _dataServices.User.NewProdNotification;
                             _resettedPushNotificationSwitch = true;
-                            RaisePropertyChanged("PushNotificationSwitchIsActive");
+                            PushNotificationSwitchIsActive = _dataServices.User.NewProdNotification;
 
                             HandleRestServiceErrors(userApiResult.Errors);
                         }
                     }
-                    catch (AggregateException)
+                    catch (Exception)
                     {
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            Hud.Instance.Dismiss();
+                        });
+                        _resettedPushNotificationSwitch = true;
+                        PushNotificationSwitchIsActive = !pushNotificationsActive;
                     }
                 }).ContinueWith(t =>
                 {
