@@ -257,7 +257,10 @@ namespace Phone
 			lock (UiLoop.Errors)
 			{
 				UiLoop.Errors.ForEach(e => text.AppendLine("ERRORE DELL'APP: " + e));
-				Log.AddRange(UiLoop.Errors.Select(e => "ERRORE DELL'APP: " + e.Message));
+				lock (_notices)
+				{
+					Log.AddRange(UiLoop.Errors.Select(e => "ERRORE DELL'APP: " + e.Message));
+				}
 				UiLoop.Errors.Clear();
 			}
 			if (AppClosed)
