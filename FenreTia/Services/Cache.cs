@@ -27,11 +27,11 @@ namespace FenreTia.Services {
 		private string _userCityKey = "UserCity";
 
 		public string FcmToken {
-			get => CrossSettings.Current.GetValueOrDefault(_fcmToken, "");
-			set => CrossSettings.Current.AddOrUpdateValue(_fcmToken, value);
+			get => CrossSettings.Current.GetValueOrDefault(_fcmTokenKey, "");
+			set => CrossSettings.Current.AddOrUpdateValue(_fcmTokenKey, value);
 		}
 
-		private string _fcmToken = "FcmToken";
+		private string _fcmTokenKey = "FcmToken";
 
 		public int SortingModePosition {
 			get => CrossSettings.Current.GetValueOrDefault(_sortingModeKey, 0);
@@ -55,39 +55,39 @@ namespace FenreTia.Services {
 		private string _firstTimeIsAppearingKey = "FirstTimeIsAppearing";
 
 		public bool TutorialAlreadySeen {
-			get => CrossSettings.Current.GetValueOrDefault(_tutorialAlreadySeen, false);
-			set => CrossSettings.Current.AddOrUpdateValue(_tutorialAlreadySeen, value);
+			get => CrossSettings.Current.GetValueOrDefault(_tutorialAlreadySeenKey, false);
+			set => CrossSettings.Current.AddOrUpdateValue(_tutorialAlreadySeenKey, value);
 		}
 
-		private string _tutorialAlreadySeen = "TutorialAlreadySeen";
+		private string _tutorialAlreadySeenKey = "TutorialAlreadySeen";
 
 		public bool CityAlreadyAutomaticallyChanged {
-			get => CrossSettings.Current.GetValueOrDefault(_cityAlreadyAutomaticallyChanged, false);
-			set => CrossSettings.Current.AddOrUpdateValue(_cityAlreadyAutomaticallyChanged, value);
+			get => CrossSettings.Current.GetValueOrDefault(_cityAlreadyAutomaticallyChangedKey, false);
+			set => CrossSettings.Current.AddOrUpdateValue(_cityAlreadyAutomaticallyChangedKey, value);
 		}
 
-		private string _cityAlreadyAutomaticallyChanged = "CityAlreadyAutomaticallyChanged";
+		private string _cityAlreadyAutomaticallyChangedKey = "CityAlreadyAutomaticallyChanged";
 
 		public DateTime InstallationDate {
-			get => CrossSettings.Current.GetValueOrDefault(_installationDate, new DateTime());
-			set => CrossSettings.Current.AddOrUpdateValue(_installationDate, value);
+			get => CrossSettings.Current.GetValueOrDefault(_installationDateKey, new DateTime());
+			set => CrossSettings.Current.AddOrUpdateValue(_installationDateKey, value);
 		}
 
-		private string _installationDate = "InstallationDate";
+		private string _installationDateKey = "InstallationDate";
 
 		public int TimesThatChooseCityAdviceWasShown {
-			get => CrossSettings.Current.GetValueOrDefault(_timesThatChooseCityAdviceWasShown, 0);
-			set => CrossSettings.Current.AddOrUpdateValue(_timesThatChooseCityAdviceWasShown, value);
+			get => CrossSettings.Current.GetValueOrDefault(_timesThatChooseCityAdviceWasShownKey, 0);
+			set => CrossSettings.Current.AddOrUpdateValue(_timesThatChooseCityAdviceWasShownKey, value);
 		}
 
-		private string _timesThatChooseCityAdviceWasShown = "TimesThatChooseCityAdviceWasShown";
+		private string _timesThatChooseCityAdviceWasShownKey = "TimesThatChooseCityAdviceWasShown";
 
 		public DateTime OnSleepDate {
-			get => CrossSettings.Current.GetValueOrDefault(_onSleepDate, new DateTime());
-			set => CrossSettings.Current.AddOrUpdateValue(_onSleepDate, value);
+			get => CrossSettings.Current.GetValueOrDefault(_onSleepDateKey, new DateTime());
+			set => CrossSettings.Current.AddOrUpdateValue(_onSleepDateKey, value);
 		}
 
-		private string _onSleepDate = "OnSleepDate";
+		private string _onSleepDateKey = "OnSleepDate";
 
 
 		public void EmptyCache() {
