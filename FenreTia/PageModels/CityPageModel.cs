@@ -31,7 +31,7 @@ namespace FenreTia.PageModels
                 RaisePropertyChanged(nameof(SelectedCity));
 
                 // changes is done by picker on Android
-                if (Xamarin.Forms.Device.RuntimePlatform == "Android" && value != null)
+                if (Xamarin.Forms.Device.RuntimePlatform == Device.Android && value != null)
                 {
                     SetDeviceCity(_selectedCity);
                 }
@@ -100,7 +100,7 @@ namespace FenreTia.PageModels
 
             CityPage containerPage = (CityPage)this.CurrentPage;
 
-			if (Device.RuntimePlatform == "iOS")
+			if (Device.RuntimePlatform == Device.iOS)
 			{
 				containerPage.SelectCityPicker.IPickerAction = this;
                 containerPage.SelectCityPicker.Focus();

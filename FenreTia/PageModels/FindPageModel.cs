@@ -100,7 +100,7 @@ namespace FenreTia.PageModels
             });
             LoadProductCommand = new Command(async () =>
             {
-                if (Xamarin.Forms.Device.RuntimePlatform.Equals("Android"))
+                if (Xamarin.Forms.Device.RuntimePlatform.Equals(Device.Android))
                 {
                     IsRefreshing = true;
                 }

@@ -132,11 +132,11 @@ namespace FenreTia.PageModels
                     ResetBadgeNumber();
                     userAlreadyExists = true;
                 }
-                else if (userResponse.Errors[0].Code == "13" || userResponse.Errors[0].Code == "30")
+                else if (userResponse.Errors[0].Code == ((int)ApiErrorCodes.Unauthorized).ToString() || userResponse.Errors[0].Code == ((int)ApiErrorCodes.UserNotFound).ToString())
                 {
                     _cacheServices.EmptyCache();
                 }
-                else if (userResponse.Errors[0].Code == "100" || userResponse.Errors[0].Code == "101")
+                else if (userResponse.Errors[0].Code == ((int)ApiErrorCodes.Unknown).ToString() || userResponse.Errors[0].Code == ((int)ApiErrorCodes.NetworkUnreachable).ToString())
                 {
                     ShowEffectiveNextPage(false);
                     return;

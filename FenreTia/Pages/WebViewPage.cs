@@ -113,7 +113,7 @@ namespace FenreTia.Pages
                 VerticalTextAlignment = TextAlignment.Center,
                 Text = "Caricamento in corso...",
                 FontSize = TUFonts.BigFontSize,
-                FontFamily = Device.RuntimePlatform == "iOS" ? TUFonts.IOSRegular : TUFonts.AndroidRegular,
+                FontFamily = Device.RuntimePlatform == Device.iOS ? TUFonts.IOSRegular : TUFonts.AndroidRegular,
                 TextColor = Color.White
             };
 

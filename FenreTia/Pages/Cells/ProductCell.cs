@@ -222,7 +222,7 @@ namespace FenreTia.Pages.Cells
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 VerticalTextAlignment = TextAlignment.Center,
-                FontFamily = Device.RuntimePlatform == "iOS" ? TUFonts.IOSSemiBold : TUFonts.AndroidSemiBold,
+                FontFamily = Device.RuntimePlatform == Device.iOS ? TUFonts.IOSSemiBold : TUFonts.AndroidSemiBold,
                 FontSize = TUFonts.BigFontSize,
                 TextColor = TUColor.Primary,
                 LineBreakMode = LineBreakMode.TailTruncation
@@ -234,7 +234,7 @@ namespace FenreTia.Pages.Cells
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 VerticalTextAlignment = TextAlignment.Center,
                 HorizontalTextAlignment = TextAlignment.End,
-                FontFamily = Device.RuntimePlatform == "iOS" ? TUFonts.IOSSemiBold : TUFonts.AndroidSemiBold,
+                FontFamily = Device.RuntimePlatform == Device.iOS ? TUFonts.IOSSemiBold : TUFonts.AndroidSemiBold,
                 FontSize = TUFonts.BigFontSize,
                 TextColor = TUColor.TextColor
             };
@@ -324,7 +324,7 @@ namespace FenreTia.Pages.Cells
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 VerticalTextAlignment = TextAlignment.Center,
                 HorizontalTextAlignment = TextAlignment.Center,
-                FontFamily = Device.RuntimePlatform == "iOS" ? TUFonts.IOSLight : TUFonts.AndroidLight,
+                FontFamily = Device.RuntimePlatform == Device.iOS ? TUFonts.IOSLight : TUFonts.AndroidLight,
                 FontSize = TUFonts.MediumFontSize,
                 TextColor = TUColor.TextColor
             };
@@ -333,7 +333,7 @@ namespace FenreTia.Pages.Cells
                 Style = TUConstants.DescriptionTextStyle,
                 MaxLines = 4
             };
-            if (Device.RuntimePlatform.Equals("iOS"))
+            if (Device.RuntimePlatform.Equals(Device.iOS))
             {
                 DescriptionLabel.LineBreakMode = LineBreakMode.TailTruncation;
             }
@@ -467,7 +467,7 @@ namespace FenreTia.Pages.Cells
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 VerticalTextAlignment = TextAlignment.Center,
                 HorizontalTextAlignment = TextAlignment.Center,
-                FontFamily = Device.RuntimePlatform == "iOS" ? TUFonts.IOSLight : TUFonts.AndroidLight,
+                FontFamily = Device.RuntimePlatform == Device.iOS ? TUFonts.IOSLight : TUFonts.AndroidLight,
                 FontSize = TUFonts.MediumFontSize,
                 TextColor = TUColor.LightTextColor
             };

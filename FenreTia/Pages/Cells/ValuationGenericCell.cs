@@ -39,7 +39,7 @@ namespace FenreTia.Pages.Cells
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 VerticalTextAlignment = TextAlignment.Start,
-                FontFamily = Device.RuntimePlatform == "iOS" ? TUFonts.IOSSemiBold : TUFonts.AndroidSemiBold,
+                FontFamily = Device.RuntimePlatform == Device.iOS ? TUFonts.IOSSemiBold : TUFonts.AndroidSemiBold,
                 FontSize = TUFonts.BigFontSize,
                 TextColor = TUColor.Primary
             };
@@ -100,7 +100,7 @@ namespace FenreTia.Pages.Cells
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 HorizontalTextAlignment = TextAlignment.Center,
                 VerticalTextAlignment = TextAlignment.End,
-                FontFamily = Device.RuntimePlatform == "iOS" ? TUFonts.IOSSemiBold : TUFonts.AndroidSemiBold,
+                FontFamily = Device.RuntimePlatform == Device.iOS ? TUFonts.IOSSemiBold : TUFonts.AndroidSemiBold,
                 FontSize = TUFonts.VeryBigFontSize,
                 TextColor = TUColor.TextColor
             };
@@ -110,7 +110,7 @@ namespace FenreTia.Pages.Cells
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 HorizontalTextAlignment = TextAlignment.Center,
                 VerticalTextAlignment = TextAlignment.Start,
-                FontFamily = Device.RuntimePlatform == "iOS" ? TUFonts.IOSLight : TUFonts.AndroidLight,
+                FontFamily = Device.RuntimePlatform == Device.iOS ? TUFonts.IOSLight : TUFonts.AndroidLight,
                 FontSize = TUFonts.MediumFontSize,
                 TextColor = TUColor.TextColor
             };
@@ -133,7 +133,7 @@ namespace FenreTia.Pages.Cells
             };
 
             mainGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(2, GridUnitType.Auto) });
-            if (Device.RuntimePlatform.Equals("iOS"))
+            if (Device.RuntimePlatform.Equals(Device.iOS))
             {
                 mainGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(2, GridUnitType.Star) });
             }
@@ -156,11 +156,11 @@ namespace FenreTia.Pages.Cells
             Grid.SetRowSpan(ImageView, 3);
 
             Style = TUConstants.CellStyle;
-            CornerRadius = Device.RuntimePlatform == "iOS" ? TUConstants.CellCornerRadiusIos : TUConstants.CellCornerRadiusDroid;
+            CornerRadius = Device.RuntimePlatform == Device.iOS ? TUConstants.CellCornerRadiusIos : TUConstants.CellCornerRadiusDroid;
 
             Effects.Add(new ShadowEffect
             {
-                Radius = Device.RuntimePlatform == "iOS" ? TUConstants.CellCornerRadiusIos : TUConstants.CellCornerRadiusDroid,
+                Radius = Device.RuntimePlatform == Device.iOS ? TUConstants.CellCornerRadiusIos : TUConstants.CellCornerRadiusDroid,
                 Color = Color.Black,
                 Opacity = 0.75f,
                 DistanceX = 0,
