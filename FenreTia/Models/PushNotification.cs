@@ -139,8 +139,7 @@ namespace FenreTia.Models
                                 string searchText = "";
                                 foreach (string arg in BodyArgs)
                                 {
-                                    int temp;
-                                    if (!int.TryParse(arg, out temp))
+                                    if (!int.TryParse(arg, out _))
                                     {
                                         searchText = arg.Replace("\"", "");
                                         break;

@@ -531,7 +531,7 @@ namespace FenreTia.PageModels
             {
                 if (param is List<object>)
                 {
-                    object product = (object)((List<object>)param)[0];
+                    object product = ((List<object>)param)[0];
                     Boolean isPreferredContactMethod = (Boolean)((List<object>)param)[1];
                     Reseller reseller = null;
 
@@ -596,7 +596,7 @@ namespace FenreTia.PageModels
             {
                 if (param is List<object>)
                 {
-                    object product = (object)((List<object>)param)[0];
+                    object product = ((List<object>)param)[0];
                     Boolean isPreferredContactMethod = (Boolean)((List<object>)param)[1];
                     Reseller reseller = null;
 
@@ -653,7 +653,7 @@ namespace FenreTia.PageModels
             {
                 if (param is List<object>)
                 {
-                    object product = (object)((List<object>)param)[0];
+                    object product = ((List<object>)param)[0];
                     Boolean isPreferredContactMethod = (Boolean)((List<object>)param)[1];
                     Reseller reseller = null;
 

@@ -55,7 +55,7 @@ namespace FenreTia.PageModels
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    ((CurrentPage as FindPage).SelectSortPicker as View).Focus();
+                    (CurrentPage as FindPage).SelectSortPicker.Focus();
                 });
             });
 

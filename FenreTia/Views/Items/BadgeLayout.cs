@@ -12,7 +12,7 @@ namespace FenreTia.Views.Items
 		public static readonly BindableProperty BadgeNumberProperty = BindableProperty.Create (propertyName: "BadgeNumber",
 			returnType: typeof(int),
 			declaringType: typeof(BadgeLayout),
-			defaultValue: (int)0);
+			defaultValue: 0);
 
 		public int BadgeNumber 
 		{ 
