@@ -46,8 +46,8 @@ namespace Evdelia
 		/// <summary>Version number with missing parts as 0, so that 1.10 &gt; 1.9 and 1.1 == 1.1.0.</summary>
 		static Version Normalize(string version)
 		{
-			var p = (version ?? "").Split('.').Select(x => int.TryParse(x, out var n) ? n : 0).Concat(new int[4]).ToArray();
-			return new Version(p[0], p[1], p[2], p[3]);
+			var parts = (version ?? "").Split('.').Select(x => int.TryParse(x, out var n) ? n : 0).Concat(new int[4]).ToArray();
+			return new Version(parts[0], parts[1], parts[2], parts[3]);
 		}
 	}
 }

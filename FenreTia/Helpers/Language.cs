@@ -11,9 +11,9 @@ namespace FenreTia.Helpers
         /// </summary>
         public static string Localize(string key)
         {
-            var temp = new ResourceManager("FenreTia.Resources.AppResources", typeof(Language).GetTypeInfo().Assembly);
+            var resourceManager = new ResourceManager("FenreTia.Resources.AppResources", typeof(Language).GetTypeInfo().Assembly);
 
-            string result = temp.GetString(key);
+            string result = resourceManager.GetString(key);
             if (String.IsNullOrEmpty(result)) result = key;
 
             return result;

@@ -50,10 +50,10 @@ namespace FenreTia.PageModels
                 Address = _reseller.AddressFull
             };
 
-            Map indexedMap = ((MapPage)CurrentPage).ShopMap;
-            indexedMap.MoveToRegion(MapSpan.FromCenterAndRadius(position, Distance.FromKilometers(0.15)));
-            indexedMap.Pins.Add(pin);
-            indexedMap.IsVisible = true;            
+            Map shopMap = ((MapPage)CurrentPage).ShopMap;
+            shopMap.MoveToRegion(MapSpan.FromCenterAndRadius(position, Distance.FromKilometers(0.15)));
+            shopMap.Pins.Add(pin);
+            shopMap.IsVisible = true;            
         }
         #endregion
     }

@@ -39,11 +39,11 @@ namespace FenreTia.PageModels
         {
             set
             {
-                var oldValue = _searchKeyEntryIsFocused != value;
+                var valueChanged = _searchKeyEntryIsFocused != value;
                 _searchKeyEntryIsFocused = value;
                 RaisePropertyChanged();
                 var page = CurrentPage as ValuationPage;
-                if(oldValue)
+                if(valueChanged)
                 {
                     if(!value)
                     {
@@ -404,24 +404,24 @@ namespace FenreTia.PageModels
             {
                 if(param is Reseller)
                 {
-                    var temp = param as Reseller;
+                    var reseller = param as Reseller;
                     string url = "";
                     int idResellerCell = 0;
-                    if (!string.IsNullOrEmpty(temp.ValutatoreSpecificoUrl) && TUUtils.IsValidUri(temp.ValutatoreSpecificoUrl))
+                    if (!string.IsNullOrEmpty(reseller.ValutatoreSpecificoUrl) && TUUtils.IsValidUri(reseller.ValutatoreSpecificoUrl))
                     {
-                        url = $"{temp.ValutatoreSpecificoUrl}?from_app=true&from_city={cacheServices.UserCity}";
-                    }else if(!string.IsNullOrEmpty(temp.Nickname)) {
-                        url = $"http://{temp.Nickname}.fenretia.store";
-                    } else if (!string.IsNullOrEmpty(temp.WebsiteUrl) && TUUtils.IsValidUri(temp.WebsiteUrl))
+                        url = $"{reseller.ValutatoreSpecificoUrl}?from_app=true&from_city={cacheServices.UserCity}";
+                    }else if(!string.IsNullOrEmpty(reseller.Nickname)) {
+                        url = $"http://{reseller.Nickname}.fenretia.store";
+                    } else if (!string.IsNullOrEmpty(reseller.WebsiteUrl) && TUUtils.IsValidUri(reseller.WebsiteUrl))
                     {
-                        url = temp.WebsiteUrl;
+                        url = reseller.WebsiteUrl;
                     }
                     if (TUUtils.IsValidUri (url)) {
                         await openWebPage(url);
                         PostAnalyticsEventAsync (new AnalyticsEvent () {
                             EventType = AnalyticsEvent.AnalyticsEventType.DETAIL_TAP,
                             Reference = AnalyticsEvent.AnalyticsEventReference.RESELLER,
-                            IdReference = int.TryParse(temp.Id, out idResellerCell) ? idResellerCell : 0,
+                            IdReference = int.TryParse(reseller.Id, out idResellerCell) ? idResellerCell : 0,
                             Source = AnalyticsEvent.AnalyticsEventSource.APP,
                             IdUserApp = _cacheServices.UserAppId
                         });
@@ -482,7 +482,7 @@ namespace FenreTia.PageModels
             {
                 if (_dataServices.DeviceModels != null)
                 {
-                    var temp = _dataServices.DeviceModels.Where(dm =>
+                    var matchingDeviceModels = _dataServices.DeviceModels.Where(dm =>
                     {
                         var fullLabel = dm.Value.ToLower();
                         if (dm.Models != null) fullLabel += " " + dm.Models.ToLower();
@@ -490,9 +490,9 @@ namespace FenreTia.PageModels
                         return dm.Value != null && SearchKeyText != null && containsEveryWords(SearchKeyText.ToLower(), fullLabel);
                     }).ToList();
                     
-                    if (temp != null)
+                    if (matchingDeviceModels != null)
                     {
-                        DeviceModels = new ObservableCollection<DeviceModel>(temp);
+                        DeviceModels = new ObservableCollection<DeviceModel>(matchingDeviceModels);
                     }
                     else
                     {
@@ -508,8 +508,8 @@ namespace FenreTia.PageModels
             var jsonApi = await _restServices.GetResellersNearPosition(_cacheServices.UserAppId, position);
             if (jsonApi.Errors == null)
             {
-                var temp = JsonApiTransformer.jsonApiToModels<Reseller>(jsonApi);
-                _dataServices.NearbyResellers = new ObservableCollection<Reseller>(temp);
+                var resellers = JsonApiTransformer.jsonApiToModels<Reseller>(jsonApi);
+                _dataServices.NearbyResellers = new ObservableCollection<Reseller>(resellers);
                 Resellers = _dataServices.NearbyResellers;
             }
             else
@@ -527,14 +527,14 @@ namespace FenreTia.PageModels
             if (_dataServices.DeviceModels != null && SearchKeyText != null && _dataServices.DeviceModels.Count () > 0)
             {
                 toReturn = SearchKeyText;
-                var temp = _dataServices.DeviceModels.Where(dm =>
+                var matchingDeviceModels = _dataServices.DeviceModels.Where(dm =>
                 {
                     var fullLabel = dm.Value.ToLower();
                     if (dm.Models != null) fullLabel += " " + dm.Models.ToLower();
                     if (dm.Keywords != null) fullLabel += " " + dm.Keywords.ToLower();
                     return containsEveryWords(SearchKeyText.ToLower(), fullLabel);
                 }).ToList();
-                if (temp.Count() != 1 || (temp.Count() == 1 && temp[0].Label != SearchKeyText))
+                if (matchingDeviceModels.Count() != 1 || (matchingDeviceModels.Count() == 1 && matchingDeviceModels[0].Label != SearchKeyText))
                 {
                     if (_selectedDeviceModel != null)
                     {
@@ -542,7 +542,7 @@ namespace FenreTia.PageModels
                         return toReturn;
                     }
                 }
-                if (temp.Count() == 0)
+                if (matchingDeviceModels.Count() == 0)
                 {
                     _selectedDeviceModel = null;
                     ValuationCommand.Execute(_selectedDeviceModel);

@@ -238,10 +238,10 @@ namespace FenreTia.Pages
 			AbsoluteLayout.SetLayoutBounds(tutorialOverlay, new Rectangle(0, 0, 1, 1));
 			AbsoluteLayout.SetLayoutFlags(tutorialOverlay, AbsoluteLayoutFlags.All);
 
-			var absoloteLayout = new AbsoluteLayout();
-			absoloteLayout.Children.Add(NotificationSwitchTutorialGrid);
-			absoloteLayout.Children.Add(tutorialOverlay);
-			TutorialOverlayLayout.ContentLayout = absoloteLayout;
+			var absoluteLayout = new AbsoluteLayout();
+			absoluteLayout.Children.Add(NotificationSwitchTutorialGrid);
+			absoluteLayout.Children.Add(tutorialOverlay);
+			TutorialOverlayLayout.ContentLayout = absoluteLayout;
 		}
     }
 }

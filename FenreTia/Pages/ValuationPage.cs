@@ -172,7 +172,7 @@ private void SetupLayout()
 
 private void SetupMainScrollViewContent()
 {
-    var scrollLayoutTittle = new Label()
+    var scrollLayoutTitle = new Label()
     {
         HorizontalOptions = LayoutOptions.FillAndExpand,
         VerticalTextAlignment = TextAlignment.Center,
@@ -185,7 +185,7 @@ private void SetupMainScrollViewContent()
         Margin = new Thickness(0, TUConstants.Padding * 2, 0, TUConstants.Padding),
     };
 
-    var scrollLayoutTittle2 = new Label()
+    var scrollLayoutTitle2 = new Label()
     {
         HorizontalOptions = LayoutOptions.FillAndExpand,
         VerticalTextAlignment = TextAlignment.Center,
@@ -390,8 +390,8 @@ private void SetupMainScrollViewContent()
 
         Children =
         {
-            scrollLayoutTittle,
-            scrollLayoutTittle2,
+            scrollLayoutTitle,
+            scrollLayoutTitle2,
             SearchKeyAbsoluteLayout
         }
     };

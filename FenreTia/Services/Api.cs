@@ -141,9 +141,9 @@ namespace FenreTia.Services
 				+ (position == null ? "" : "&" + Coordinates(position.Latitude, position.Longitude)));
 		}
 
-		public Task<JsonApiObject<AnalyticsEvent, Meta, Relationships>> PostAnalyticsEvent(AnalyticsEvent analyticsEvet)
+		public Task<JsonApiObject<AnalyticsEvent, Meta, Relationships>> PostAnalyticsEvent(AnalyticsEvent analyticsEvent)
 		{
-			var body = JsonApiTransformer.modelToJsonApi(analyticsEvet);
+			var body = JsonApiTransformer.modelToJsonApi(analyticsEvent);
 			body.Data.Type = "analytics_event";
 			return One<AnalyticsEvent>(RestMethod.POST, "analytics_events", body);
 		}

@@ -44,6 +44,6 @@ namespace FenreTia.Services
 			Position position
 		);
 
-		Task<JsonApiObject<AnalyticsEvent, Meta, Relationships>> PostAnalyticsEvent(AnalyticsEvent analyticsEvet);
+		Task<JsonApiObject<AnalyticsEvent, Meta, Relationships>> PostAnalyticsEvent(AnalyticsEvent analyticsEvent);
 	}
 }
