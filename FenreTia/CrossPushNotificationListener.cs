@@ -27,8 +27,8 @@ namespace FenreTia
                     try
                     {
                         //manage token
-                        var dataService = FreshIOC.Container.Resolve<ICacheServices>();
-                        dataService.FcmToken = p.Token;
+                        var cacheService = FreshIOC.Container.Resolve<ICacheServices>();
+                        cacheService.FcmToken = p.Token;
 
                         if (Device.RuntimePlatform == Device.Android)
                         {
