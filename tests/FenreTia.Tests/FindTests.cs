@@ -297,7 +297,7 @@ namespace FenreTia.Tests
 		}
 
 		[Fact]
-		public void WorkingHoursAreEightToTwentyOnWeekdays()
+		public void WorkingHoursAreEightToTwentyExceptOnSundays()
 		{
 			Assert.False(new DateTime(2025, 3, 2, 10, 0, 0).IsInWorkingDateTime());
 			Assert.False(new DateTime(2025, 3, 3, 7, 59, 0).IsInWorkingDateTime());

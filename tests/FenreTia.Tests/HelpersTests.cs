@@ -57,8 +57,7 @@ namespace FenreTia.Tests
 		[Fact]
 		public void JsonConvertersMapContactMethodsAndAnalyticsValues()
 		{
-			var reseller = JsonConvert.DeserializeObject<Reseller>("{\"customers_preferred_contact_method\":\"WhatsApp\"}");
-			Assert.Equal(Reseller.ContactMethod.WHATSAPP, reseller.PreferredContactMethod);
+			Assert.Equal(Reseller.ContactMethod.WHATSAPP, JsonConvert.DeserializeObject<Reseller>("{\"customers_preferred_contact_method\":\"WhatsApp\"}").PreferredContactMethod);
 			Assert.Equal(Reseller.ContactMethod.NONE, JsonConvert.DeserializeObject<Reseller>("{\"customers_preferred_contact_method\":\"fax\"}").PreferredContactMethod);
 
 			var json = JObject.FromObject(new AnalyticsEvent { EventType = AnalyticsEvent.AnalyticsEventType.SHARE_TAP, Reference = AnalyticsEvent.AnalyticsEventReference.PRODUCT, Source = AnalyticsEvent.AnalyticsEventSource.APP });

@@ -87,8 +87,7 @@ namespace FenreTia.Tests
 				var find = device.Model<FindPageModel>();
 				Assert.Equal("iphone", find.SearchFilter);
 				device.WaitFor(() => find.Products.Count == 17);
-				var search = Searches(device)[0]["attributes"];
-				Assert.Equal(0, (int)search["products_counter"]);
+				Assert.Equal(0, (int)Searches(device)[0]["attributes"]["products_counter"]);
 
 				device.Do("back");
 				Assert.IsType<NotificationsPage>(device.Phone.TopPage);

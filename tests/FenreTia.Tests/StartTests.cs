@@ -87,9 +87,9 @@ namespace FenreTia.Tests
 			{
 				device.StartOnFind();
 				device.Unavailable();
-				var unavailable = device.Start();
-				device.WaitFor(() => unavailable.TopPage is FindPage && device.Screen.Contains(AppResources.ApiServicesNotAvailableExceptionMessage));
-				Assert.Null(unavailable.Alert);
+				var phoneWhileUnavailable = device.Start();
+				device.WaitFor(() => phoneWhileUnavailable.TopPage is FindPage && device.Screen.Contains(AppResources.ApiServicesNotAvailableExceptionMessage));
+				Assert.Null(phoneWhileUnavailable.Alert);
 				device.StopServer();
 				var phone = device.Start(o => o.Gps = new Position(45.47, 9.18));
 				device.WaitFor(() => phone.TopPage is FindPage && device.Model<FindPageModel>().EmptyListMessageIsVisible);
