@@ -12,6 +12,7 @@ using System.Threading;
 using Evdelia;
 using Evdelia.Libraries;
 using FenreTia.Helpers;
+using FenreTia.Services;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Plugin.Clipboard;
@@ -95,12 +96,12 @@ namespace Phone
 			CrossSettings.Folder = options.DataFolder;
 			if (options.ApiUrl != null)
 			{
-				CrossSettings.Current.AddOrUpdateValue("Development", options.ApiUrl, "ApiConfig");
+				CrossSettings.Current.AddOrUpdateValue(Api.Environment.ToString(), options.ApiUrl, "ApiConfig");
 				CrossSettings.Current.AddOrUpdateValue("Verscker", options.ApiUrl, "ApiConfig");
 			}
 			if (options.StoredPush != null)
 			{
-				StorePush(PushData(Tokens(options.StoredPush)));
+				StorePush(PushData(Fields(options.StoredPush)));
 			}
 			CrossGeolocator.Current.Fix = options.Gps;
 			CrossPermissions.Current.Location = options.LocationPermission;
@@ -218,8 +219,7 @@ namespace Phone
 		public string ScreenText()
 		{
 			var text = new StringBuilder();
-			var app = Application.Current;
-			text.AppendLine("=== " + TopPage?.GetType().Name + (app?.ModalStack.Count > 0 ? " (modale)" : "") + " ===");
+			text.AppendLine("=== " + TopPage?.GetType().Name + (Application.Current?.ModalStack.Count > 0 ? " (modale)" : "") + " ===");
 			foreach (var line in Lines)
 			{
 				text.AppendLine("[" + line.Id + "] " + line.Text + (Screen.IsDisabled(line.Element) ? " (disabilitato)" : ""));
@@ -505,7 +505,7 @@ namespace Phone
 				firebase.RefreshToken();
 				return "";
 			}
-			var data = PushData(Tokens(parts.Length > 1 ? parts[1] : ""));
+			var data = PushData(Fields(parts.Length > 1 ? parts[1] : ""));
 			switch (parts[0])
 			{
 				case "received":
@@ -528,9 +528,9 @@ namespace Phone
 			CrossSettings.Current.AddOrUpdateValue("LastPushReceived", JsonConvert.SerializeObject(data), "PushNotificationFile");
 		}
 
-		static Dictionary<string, string> Tokens(string text)
+		static Dictionary<string, string> Fields(string text)
 		{
-			return Regex.Matches(text, "(\\w+)=(\"[^\"]*\"|\\S*)").Cast<Match>()
+			return Regex.Matches(text, "(\\w+)=(\"[^\"]*\"|\\S*)")
 				.ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value.Trim('"'));
 		}
 

@@ -70,13 +70,13 @@ namespace MR.Gestures
 			return command != null || handler != null;
 		}
 
-		public static BindableProperty Command(string name, Type owner) => BindableProperty.Create(name, typeof(ICommand), owner);
+		public static BindableProperty CommandProperty(string name, Type owner) => BindableProperty.Create(name, typeof(ICommand), owner);
 	}
 
 	public class ContentView : Xamarin.Forms.ContentView, IGestureAwareControl
 	{
-		public static readonly BindableProperty TappedCommandProperty = Gestures.Command("TappedCommand", typeof(ContentView));
-		public static readonly BindableProperty LongPressedCommandProperty = Gestures.Command("LongPressedCommand", typeof(ContentView));
+		public static readonly BindableProperty TappedCommandProperty = Gestures.CommandProperty("TappedCommand", typeof(ContentView));
+		public static readonly BindableProperty LongPressedCommandProperty = Gestures.CommandProperty("LongPressedCommand", typeof(ContentView));
 
 		public event EventHandler Tapped;
 		public event EventHandler LongPressed;
@@ -87,8 +87,8 @@ namespace MR.Gestures
 
 	public class StackLayout : Xamarin.Forms.StackLayout, IGestureAwareControl
 	{
-		public static readonly BindableProperty TappedCommandProperty = Gestures.Command("TappedCommand", typeof(StackLayout));
-		public static readonly BindableProperty LongPressedCommandProperty = Gestures.Command("LongPressedCommand", typeof(StackLayout));
+		public static readonly BindableProperty TappedCommandProperty = Gestures.CommandProperty("TappedCommand", typeof(StackLayout));
+		public static readonly BindableProperty LongPressedCommandProperty = Gestures.CommandProperty("LongPressedCommand", typeof(StackLayout));
 
 		public event EventHandler Tapped;
 		public event EventHandler LongPressed;
@@ -99,8 +99,8 @@ namespace MR.Gestures
 
 	public class AbsoluteLayout : Xamarin.Forms.AbsoluteLayout, IGestureAwareControl
 	{
-		public static readonly BindableProperty TappedCommandProperty = Gestures.Command("TappedCommand", typeof(AbsoluteLayout));
-		public static readonly BindableProperty LongPressedCommandProperty = Gestures.Command("LongPressedCommand", typeof(AbsoluteLayout));
+		public static readonly BindableProperty TappedCommandProperty = Gestures.CommandProperty("TappedCommand", typeof(AbsoluteLayout));
+		public static readonly BindableProperty LongPressedCommandProperty = Gestures.CommandProperty("LongPressedCommand", typeof(AbsoluteLayout));
 
 		public event EventHandler Tapped;
 		public event EventHandler LongPressed;

@@ -108,7 +108,7 @@ namespace Xamarin.Forms
 		int _pending;
 
 		public List<object> Items { get; private set; } = new List<object>();
-		public List<T> Views { get; private set; } = new List<T>();
+		public List<T> Elements { get; private set; } = new List<T>();
 
 		public RealizedItems(Element owner, Func<object, T> create, Action changed)
 		{
@@ -147,22 +147,22 @@ namespace Xamarin.Forms
 			}
 		}
 
-		public void Rebuild(bool all)
+		public void Rebuild(bool recreateAll)
 		{
 			_pending = 0;
 			var items = Snapshot();
 			var old = new Dictionary<object, T>(ReferenceEqualityComparer.Instance);
-			for (int i = 0; i < Items.Count && !all; i++)
+			for (int i = 0; i < Items.Count && !recreateAll; i++)
 			{
-				old[Items[i]] = Views[i];
+				old[Items[i]] = Elements[i];
 			}
 			var views = items.Select(item => old.TryGetValue(item, out var view) ? view : Realize(item)).ToList();
-			foreach (var stale in Views.Except(views))
+			foreach (var stale in Elements.Except(views))
 			{
 				stale.Parent = null;
 			}
 			Items = items;
-			Views = views;
+			Elements = views;
 			_changed();
 		}
 
@@ -239,9 +239,9 @@ namespace Xamarin.Forms
 
 		public int FirstVisibleIndex { get; private set; }
 		public IReadOnlyList<object> Items => _rows.Items;
-		public IReadOnlyList<Cell> Rows => _rows.Views;
+		public IReadOnlyList<Cell> Rows => _rows.Elements;
 
-		public override IEnumerable<Element> LogicalChildren => (_header is Element header ? new[] { header } : Enumerable.Empty<Element>()).Concat(_rows.Views);
+		public override IEnumerable<Element> LogicalChildren => (_header is Element header ? new[] { header } : Enumerable.Empty<Element>()).Concat(_rows.Elements);
 
 		/// <summary>Scrolls so that the row at index is the first on screen; rows coming into view raise ItemAppearing.</summary>
 		public void ScrollTo(int index)
@@ -297,9 +297,9 @@ namespace Xamarin.Forms
 
 		public int Position { get { return (int)GetValue(PositionProperty); } set { SetValue(PositionProperty, value); } }
 		public int Count => _views.Items.Count;
-		public View CurrentView => Position >= 0 && Position < _views.Views.Count ? _views.Views[Position] : null;
+		public View CurrentView => Position >= 0 && Position < _views.Elements.Count ? _views.Elements[Position] : null;
 
-		public override IEnumerable<Element> LogicalChildren => _views.Views;
+		public override IEnumerable<Element> LogicalChildren => _views.Elements;
 
 		protected override void OnItemsSourceChanged(IEnumerable itemsSource) => _views.SetSource(itemsSource);
 	}
