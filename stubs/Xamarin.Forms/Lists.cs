@@ -243,13 +243,13 @@ namespace Xamarin.Forms
 
 		public override IEnumerable<Element> LogicalChildren => (_header is Element header ? new[] { header } : Enumerable.Empty<Element>()).Concat(_rows.Elements);
 
-		/// <summary>Scrolls so that the row at index is the first on screen; rows coming into view raise ItemAppearing.</summary>
+		/// <summary>Scrolls so that the row at index is the first on screen; rows coming into view raise ItemAppearing (again once they left it).</summary>
 		public void ScrollTo(int index)
 		{
 			FirstVisibleIndex = Math.Max(0, Math.Min(index, _rows.Items.Count - VisibleRowCount));
-			_appeared.IntersectWith(_rows.Items);
+			_appeared.IntersectWith(_rows.Items.Skip(FirstVisibleIndex).Take(VisibleRowCount));
 			var end = Math.Min(_rows.Items.Count, FirstVisibleIndex + VisibleRowCount);
-			for (int i = 0; i < end; i++)
+			for (int i = FirstVisibleIndex; i < end; i++)
 			{
 				var item = _rows.Items[i];
 				if (_appeared.Add(item))
