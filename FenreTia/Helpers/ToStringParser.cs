@@ -96,7 +96,7 @@ namespace FenreTia.Helpers
                 //Base case, is a JValue
                 else
                 {
-                    jsonData = new JValue(toString);
+                    jsonData = new JValue(trimString);
                 }
             }
 

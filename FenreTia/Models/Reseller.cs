@@ -52,7 +52,7 @@ namespace FenreTia.Models
         public string Province { get; set; }
 
         [JsonIgnore]
-        public string AddressFull { get { return AddressThoroughfare + "\n" + AddressLocality + (String.IsNullOrEmpty(AddressLocality) ? "" : " (" + Province + ")") + (string.IsNullOrEmpty(AddressPostalCode) ? "" : " - " + AddressPostalCode); } }
+        public string AddressFull { get { return AddressThoroughfare + "\n" + AddressLocality + (String.IsNullOrEmpty(Province) ? "" : " (" + Province + ")") + (string.IsNullOrEmpty(AddressPostalCode) ? "" : " - " + AddressPostalCode); } }
 
         [JsonProperty("sale_point_location_latitude")]
         public string Latitude { get; set; }

@@ -612,9 +612,8 @@ namespace FenreTia.PageModels
                     if (reseller != null)
                     {
                         DateTime currentDateTime = DateTime.Now;
-                        int currentTime = currentDateTime.Hour;
 
-                        if (currentTime >= 8 && currentTime < 20)
+                        if (currentDateTime.IsInWorkingDateTime())
                         {
                             Device.OpenUri(new Uri("tel:" + reseller.Phone));
                         }
@@ -1171,7 +1170,7 @@ namespace FenreTia.PageModels
                             await CoreMethods.DisplayAlert("Errore", "Si è verificato un'errore durante la modifica della città. Riprova, grazie.", "Ok");
                         }
 
-                        if (onCompletion != null) onCompletion(true);
+                        if (onCompletion != null) onCompletion(false);
                     }
                 }
                 catch (Exception)

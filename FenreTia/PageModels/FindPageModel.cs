@@ -384,6 +384,10 @@ namespace FenreTia.PageModels
                         EmptyListMessage = AppResources.ApiServicesNotAvailableExceptionMessage;
                         EmptyListMessageIsVisible = true;
                     }
+                    else if (!clearAll)
+                    {
+                        _currentPage--;
+                    }
                 }
                 catch (Exception)
                 {
@@ -391,6 +395,10 @@ namespace FenreTia.PageModels
                     {
                         EmptyListMessage = AppResources.GenericExceptionMessage;
                         EmptyListMessageIsVisible = true;
+                    }
+                    else if (!clearAll)
+                    {
+                        _currentPage--;
                     }
                 }
                 finally
@@ -458,10 +466,10 @@ namespace FenreTia.PageModels
                     (sinceInstallation.Days > 30 && _cacheServices.TimesThatChooseCityAdviceWasShown <= 2)
                 )
                 {
-                    _cacheServices.TimesThatChooseCityAdviceWasShown = 1;
+                    _cacheServices.TimesThatChooseCityAdviceWasShown = 0;
                     if (sinceInstallation.Days > 10)
                     {
-                        _cacheServices.TimesThatChooseCityAdviceWasShown = 2;
+                        _cacheServices.TimesThatChooseCityAdviceWasShown = sinceInstallation.Days > 30 ? 2 : 1;
                     }
                     Task.Run(async () => await ProposeChooseCityAdvice());
                 }

@@ -120,7 +120,6 @@ namespace FenreTia.PageModels
                     var user = JsonApiTransformer.jsonApiToModel<User>(userResponse);
 
                     _dataServices.User = user;
-                    _dataServices.User.FcmToken = _cacheServices.FcmToken;
                     _cacheServices.UserAppId = user.Id;
                     _cacheServices.UserCity = user.City;
 
@@ -128,6 +127,7 @@ namespace FenreTia.PageModels
                     {
                         newUserWorkflow = true;
                     }
+                    _dataServices.User.FcmToken = _cacheServices.FcmToken;
 
                     ResetBadgeNumber();
                     userAlreadyExists = true;

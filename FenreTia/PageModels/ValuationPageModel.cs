@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using Newtonsoft.Json;
 using Evdelia;
 using Xamarin.Forms;
 using Plugin.Settings;
@@ -53,8 +54,7 @@ namespace FenreTia.PageModels
                                 SearchKeyText = CheckToResetSearchKeyText();
                             break;
                             case Device.Android:
-                                Task.Run(async () => { await Task.Delay(200); }).Wait();
-                                Device.StartTimer(new TimeSpan(200), () => {
+                                Device.StartTimer(TimeSpan.FromMilliseconds(200), () => {
                                     SearchKeyText = CheckToResetSearchKeyText();
                                     return false;
                                 });
@@ -370,7 +370,7 @@ namespace FenreTia.PageModels
                         EventType = AnalyticsEvent.AnalyticsEventType.VALUATION,
                         Source = AnalyticsEvent.AnalyticsEventSource.APP,
                         IdUserApp = _cacheServices.UserAppId,
-                        JsonData = "{\"model\":\"" + SearchKeyText + "\"}"
+                        JsonData = JsonConvert.SerializeObject(new { model = SearchKeyText })
                     });
                 }
                 else
@@ -409,7 +409,7 @@ namespace FenreTia.PageModels
                     int idResellerCell = 0;
                     if (!string.IsNullOrEmpty(reseller.ValutatoreSpecificoUrl) && TUUtils.IsValidUri(reseller.ValutatoreSpecificoUrl))
                     {
-                        url = $"{reseller.ValutatoreSpecificoUrl}?from_app=true&from_city={cacheServices.UserCity}";
+                        url = $"{reseller.ValutatoreSpecificoUrl}{(reseller.ValutatoreSpecificoUrl.Contains("?") ? "&" : "?")}from_app=true&from_city={System.Net.WebUtility.UrlEncode(cacheServices.UserCity)}";
                     }else if(!string.IsNullOrEmpty(reseller.Nickname)) {
                         url = $"http://{reseller.Nickname}.fenretia.store";
                     } else if (!string.IsNullOrEmpty(reseller.WebsiteUrl) && TUUtils.IsValidUri(reseller.WebsiteUrl))
@@ -484,7 +484,7 @@ namespace FenreTia.PageModels
                 {
                     var matchingDeviceModels = _dataServices.DeviceModels.Where(dm =>
                     {
-                        var fullLabel = dm.Value.ToLower();
+                        var fullLabel = dm.Value?.ToLower();
                         if (dm.Models != null) fullLabel += " " + dm.Models.ToLower();
                         if (dm.Keywords != null) fullLabel += " " + dm.Keywords.ToLower();
                         return dm.Value != null && SearchKeyText != null && containsEveryWords(SearchKeyText.ToLower(), fullLabel);
@@ -511,6 +511,7 @@ namespace FenreTia.PageModels
                 var resellers = JsonApiTransformer.jsonApiToModels<Reseller>(jsonApi);
                 _dataServices.NearbyResellers = new ObservableCollection<Reseller>(resellers);
                 Resellers = _dataServices.NearbyResellers;
+                ValuationResellerErrorOnLoading = false;
             }
             else
             {
@@ -529,7 +530,7 @@ namespace FenreTia.PageModels
                 toReturn = SearchKeyText;
                 var matchingDeviceModels = _dataServices.DeviceModels.Where(dm =>
                 {
-                    var fullLabel = dm.Value.ToLower();
+                    var fullLabel = dm.Value?.ToLower();
                     if (dm.Models != null) fullLabel += " " + dm.Models.ToLower();
                     if (dm.Keywords != null) fullLabel += " " + dm.Keywords.ToLower();
                     return containsEveryWords(SearchKeyText.ToLower(), fullLabel);

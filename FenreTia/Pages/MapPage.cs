@@ -65,7 +65,7 @@ namespace FenreTia.Pages
             BackButton.SetTintColor(Xamarin.Forms.Color.White);
             BackButton.SetBinding(ImageButton.CommandProperty, "BackCommand");
 
-            topBar.Children.Add(BackButton, 0, 1);
+            topBar.Children.Add(BackButton, 0, 0);
 
             ShopMap = new Map
             {

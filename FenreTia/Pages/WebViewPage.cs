@@ -117,8 +117,8 @@ namespace FenreTia.Pages
                 TextColor = Color.White
             };
 
-            LoaderBar.Children.Add(ActivityIndicator, 0, 1);
-            LoaderBar.Children.Add(LabelBar, 1, 1);
+            LoaderBar.Children.Add(ActivityIndicator, 0, 0);
+            LoaderBar.Children.Add(LabelBar, 1, 0);
 
             mainLayout.ColumnDefinitions.Add(new ColumnDefinition
             {

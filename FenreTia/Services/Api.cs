@@ -184,6 +184,10 @@ namespace FenreTia.Services
 							throw new ApiServicesNotAvailableException();
 						}
 						var document = JsonConvert.DeserializeObject<D>(await response.Content.ReadAsStringAsync(), JsonSettings);
+						if (document?.Errors?.Length == 0)
+						{
+							document.Errors = null;
+						}
 						if (document == null || (document.Errors == null && !response.IsSuccessStatusCode))
 						{
 							return Failure<D>(ApiErrorCodes.Unknown);

@@ -134,6 +134,10 @@ namespace FenreTia.Tests
 			using (var device = new Device())
 			{
 				StartInMilano(device);
+				device.Unavailable();
+				device.Do("scroll");
+				device.Unavailable(false);
+				device.Do("scroll top");
 				Shows(device, "scroll", "di 45 ---");
 				device.Do("scroll");
 				Assert.Equal(Enumerable.Range(1, 45).Select(i => i.ToString()), Ids(device));
@@ -151,7 +155,7 @@ namespace FenreTia.Tests
 				device.Do("tap Scegli la tua città");
 				device.WaitFor(() => phone.OpenPicker != null);
 				Assert.IsType<CityPage>(phone.TopPage);
-				Assert.Equal(new[] { "Tutte le città", "Milano", "Torino", "Roma", "Bologna", "Napoli" }, phone.OpenPicker.ItemsSource.Cast<City>().Select(c => c.Name));
+				Assert.Equal(new[] { "Tutte le città", "Milano", "Torino", "Roma", "Bologna", "Napoli", "Reggio Emilia" }, phone.OpenPicker.ItemsSource.Cast<City>().Select(c => c.Name));
 				device.Do("pick Tutte le città");
 				Assert.Equal("FenreTia è già impostata su \"Tutte le città\"", phone.Alert.Message);
 				device.Do("answer Ok");
@@ -167,6 +171,13 @@ namespace FenreTia.Tests
 				device.Do("pick Torino");
 				Assert.Equal("La città che hai selezionato è già la tua città", phone.Alert.Message);
 				device.Do("answer Ok");
+				device.Unavailable();
+				device.Do("pick Milano");
+				device.Do("answer Sì");
+				Assert.Equal("Errore", phone.Alert.Title);
+				device.Do("answer Ok");
+				Assert.IsType<CityPage>(phone.TopPage);
+				device.Unavailable(false);
 				device.Do("back");
 				Assert.IsType<FindPage>(phone.TopPage);
 			}
@@ -179,6 +190,12 @@ namespace FenreTia.Tests
 			{
 				device.Cache.InstallationDate = DateTime.Now.AddDays(-3);
 				var phone = device.StartOnFind(o => o.Gps = new Position(45.07, 7.69));
+				device.WaitFor(() => phone.Alert != null);
+				device.Do("answer Non ora");
+				Assert.Equal(1, device.Cache.TimesThatChooseCityAdviceWasShown);
+
+				device.Cache.InstallationDate = DateTime.Now.AddDays(-12);
+				phone = device.StartOnFind(o => o.Gps = new Position(45.07, 7.69));
 				device.WaitFor(() => phone.Alert != null);
 				Assert.Equal("Personalizza le tue ricerche", phone.Alert.Title);
 				var screen = Shows(device, "answer Scegli Torino", "riga 1 di 4 ---");
@@ -221,7 +238,7 @@ namespace FenreTia.Tests
 				device.Do("back");
 				Assert.Contains("Chiama", device.Do("tap back_circle"));
 				device.Do("tap Chiama");
-				if (DateTime.Now.Hour >= 8 && DateTime.Now.Hour < 20)
+				if (Working)
 				{
 					Assert.Contains("Aperto: tel:+390200000001", phone.Log);
 				}

@@ -23,6 +23,7 @@ namespace FenreTia.Tests
 			Assert.Equal("{\"a\":\"1\",\"b\":[\"2\",\"3\"],\"c\":{\"d\":\"4\",\"e\":\"5\"}}", ToStringParser.ParseFromToString("{a = 1; b = (2, 3); c = {d = 4; e = 5;};}").ToString(Formatting.None));
 			Assert.Equal("[\"1\",[\"2\",\"3\"],\"x, y\"]", ToStringParser.ParseFromToString("(1, (2, 3), \"x, y\")").ToString(Formatting.None));
 			Assert.Equal("plain", (string)ToStringParser.ParseFromToString("plain"));
+			Assert.Equal("plain", (string)ToStringParser.ParseFromToString("\tplain;\n"));
 			Assert.Null(ToStringParser.ParseFromToString(null));
 		}
 
@@ -31,6 +32,7 @@ namespace FenreTia.Tests
 		{
 			Assert.Equal("Ciao", "Ciao<br/>".ClearStringFromTags());
 			Assert.Equal("Ciao", "Ciao\n".ClearStringFromTags());
+			Assert.Equal("Ciao", "Ciao<br/>\n<br/><br/>".ClearStringFromTags());
 			Assert.Equal("A<br/>B", "A<br/>B".ClearStringFromTags());
 			Assert.Equal("lano", "Milano".Right(4));
 			Assert.Equal("Ro", "Ro".Right(4));
@@ -104,6 +106,7 @@ namespace FenreTia.Tests
 
 			Assert.Equal("Via Roma 1\nMilano (MI) - 20100", new Reseller { AddressThoroughfare = "Via Roma 1", AddressLocality = "Milano", Province = "MI", AddressPostalCode = "20100" }.AddressFull);
 			Assert.Equal("Via Roma 1\n", new Reseller { AddressThoroughfare = "Via Roma 1" }.AddressFull);
+			Assert.Equal("Via Roma 1\nMilano", new Reseller { AddressThoroughfare = "Via Roma 1", AddressLocality = "Milano" }.AddressFull);
 			Assert.Equal("150 €", new Valuation { ValueInteger = 15000 }.Price);
 			Assert.Equal("Sconosciuto", new Valuation().Price);
 			Assert.False(new User { City = "" }.HasCity());

@@ -51,7 +51,7 @@ namespace FenreTia.Tests
 			{
 				OpenValuation(device);
 				var screen = device.Do("tap Iphone, Samsung");
-				Assert.Contains("riga 1 di 11", screen);
+				Assert.Contains("riga 1 di 13", screen);
 				var all = Suggestions(device);
 				Assert.Equal(all.OrderBy(l => l), all);
 				Assert.DoesNotContain(all, l => l.Contains("@"));
@@ -65,7 +65,7 @@ namespace FenreTia.Tests
 
 				screen = device.Do("tap delete");
 				Assert.Contains("(campo \"Iphone, Samsung, ...\": ) [tastiera]", screen);
-				Assert.Contains("riga 1 di 11", screen);
+				Assert.Contains("riga 1 di 13", screen);
 				screen = device.Do("tap delete");
 				Assert.DoesNotContain("[tastiera]", screen);
 				Assert.DoesNotContain("--- riga", screen);
@@ -101,6 +101,10 @@ namespace FenreTia.Tests
 				Assert.Contains("APPLE IPHONE 6S 32GB", screen);
 				Assert.Contains(missing, screen);
 				Assert.DoesNotContain("€ ", screen);
+
+				device.Do("type ipad");
+				device.Do("tap Apple iPad 9.7\" 32GB");
+				device.WaitFor(() => Events(device).Contains("valuation {\"model\":\"Apple iPad 9.7\\\" 32GB\"}"));
 			}
 		}
 
@@ -134,8 +138,17 @@ namespace FenreTia.Tests
 				Assert.Contains("USATO SICURO TORINO", Row(ChooseIphone8(device), 1));
 
 				ChangeCity(device, "Torino", "Roma");
+				device.Unavailable();
+				Assert.Contains("Errore durante il recupero dei rivenditori nelle vicinanze", ChooseIphone8(device));
+				device.Unavailable(false);
+				device.Do("type galaxy s9");
+				var screen = device.Do("tap Samsung Galaxy S9 64GB");
+				Assert.Contains("USATO SICURO TORINO", Row(screen, 1));
+				Assert.DoesNotContain("Errore durante il recupero", screen);
+
+				ChangeCity(device, "Roma", "Bologna");
 				device.StopServer();
-				var screen = ChooseIphone8(device);
+				screen = ChooseIphone8(device);
 				Assert.Contains("Errore durante il recupero dei rivenditori nelle vicinanze: Impossibile contattare FenreTia: controlla la connessione.", screen);
 				Assert.DoesNotContain("--- riga", screen);
 			}
@@ -153,6 +166,12 @@ namespace FenreTia.Tests
 				device.Do("back");
 				Assert.Contains("(pagina web https://www.fenretia.example/rivenditori/cellulari-e-co)", device.Do("tap CELLULARI & CO."));
 				device.WaitFor(() => new[] { 1, 2, 3 }.All(id => Events(device).Contains("detail_tap reseller " + id)));
+
+				device.Do("back");
+				ChangeCity(device, "Milano", "Reggio Emilia");
+				ChooseIphone8(device);
+				device.Do("scroll");
+				Assert.Contains("(pagina web https://www.techbottega.example/valuta?canale=app&from_app=true&from_city=Reggio+Emilia)", device.Do("tap TECH BOTTEGA"));
 			}
 		}
 
@@ -167,9 +186,8 @@ namespace FenreTia.Tests
 				Assert.Contains("Chiama", Row(screen, 1));
 				Assert.DoesNotContain("disabilitato", Row(screen, 1));
 
-				// calls go through from 8 to 20 on any day, WhatsApp only in working days
-				var callHours = DateTime.Now.Hour >= 8 && DateTime.Now.Hour < 20;
-				foreach (var (button, uri, open) in new[] { ("Chiama", "tel:+390200000001", callHours), ("Whatsapp", "whatsapp://send?phone=+393330000001", Working) })
+				// calls and WhatsApp go through from 8 to 20 in working days
+				foreach (var (button, uri, open) in new[] { ("Chiama", "tel:+390200000001", Working), ("Whatsapp", "whatsapp://send?phone=+393330000001", Working) })
 				{
 					device.Do("tap " + button);
 					Assert.Equal(open, phone.Log.Contains("Aperto: " + uri));

@@ -16,7 +16,7 @@ namespace FenreTia.Helpers.Extensions
                 var clearAbleTagLength = clearAbleTag.Length;
                 if (Right(currentString, clearAbleTagLength).Equals(clearAbleTag))
                 {
-                    currentString = currentString.Substring(0, currentString.Length - clearAbleTagLength);
+                    return currentString.Substring(0, currentString.Length - clearAbleTagLength).ClearStringFromTags();
                 }
             }
             return currentString;

@@ -105,6 +105,7 @@ namespace FenreTia.Pages.Cells
 
 	                ShopLogoImageView.Source = null;
 	                ShopLogoImageView.LoadingPlaceholder = ImageSource.FromResource("FenreTia.Resources.loading_tu.gif", (Assembly)null);
+	                ShopCityLabel.Text = "";
 	                if (Product.Reseller != null)
 	                {
 	                    if (Product.Reseller.LogoUrl != null)

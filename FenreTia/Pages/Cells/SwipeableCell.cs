@@ -279,7 +279,7 @@ namespace FenreTia.Pages.Cells
         {
             var swipeRatio = Device.RuntimePlatform == Device.iOS ? _iOSSwipeRatio : _droidSwipeRatio;
 
-            if (!e.TotalDistance.Y.Equals(0))
+            if (!e.TotalDistance.X.Equals(0))
             {
                 if (Math.Abs(e.TotalDistance.X) / Math.Abs(e.TotalDistance.Y) >= swipeRatio)
                 {
